@@ -1,0 +1,4 @@
+namespace MovieClips
+{
+    public enum FontAlignment { Left, Right, Center, CenterWidth };
+}

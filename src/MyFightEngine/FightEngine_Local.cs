@@ -1,0 +1,9 @@
+namespace MyFightEngine
+{
+    public class FightEngine_Local : FightEngine
+    {
+        public FightEngine_Local()
+        {
+        }
+    }
+}
