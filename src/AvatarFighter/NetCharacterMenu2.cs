@@ -6,14 +6,11 @@ using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.GamerServices;
 
-using Microsoft.Xna.Framework.Avatar;
-using AvatarExtension;
 
 using MyInput;
-using AvatarFighter.Menus;
+using Menus;
 using MyFightEngine;
 using Microsoft.Xna.Framework.Net;
-using MyLeaderboard;
 
 namespace AvatarFighter
 {
@@ -119,8 +116,8 @@ namespace AvatarFighter
                                                     SendPackets(PacketTypeLobby.SelectedChar);
 
                                                     character = (CharacterType)selectedIndices[myIdx];
-                                                    Sounds s = Sounds.Npc1 + selectedIndices[myIdx];
-                                                    if (s <= Sounds.Npc8)
+                                                    Sounds s = Sounds.Ryan + selectedIndices[myIdx];
+                                                    if (s <= Sounds.NewGirl)
                                                         Sound.Play(s);
                                                 };
                                             }

@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using MovieClips;
 using Microsoft.Xna.Framework.GamerServices;
-using AvatarExtras;
 using Microsoft.Xna.Framework.Graphics;
 using System.IO;
 using Microsoft.Xna.Framework.Storage;
@@ -65,8 +64,8 @@ namespace AvatarFighter
             avatars[p_idx].PlayAnimation(AnimationType.Win);
             pickTimer[p_idx] = 0.5f;
             characters[p_idx] = (MyFightEngine.CharacterType)selectedIndices[p_idx];
-            Sounds whoSound = (Sounds)(int)Sounds.Jobu + selectedIndices[p_idx];
-            if (whoSound <= Sounds.Acrobat) Sound.Play(whoSound);
+            Sounds whoSound = (Sounds)(int)Sounds.Ryan + selectedIndices[p_idx];
+            if (whoSound <= Sounds.NewGirl) Sound.Play(whoSound);
         }
 
         public override void CheckIfReady(GameTime gameTime)

@@ -6,13 +6,11 @@ using MovieClips;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Net;
-using AvatarExtras;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Media;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Avatar;
 using MyFightEngine;
 
 namespace AvatarFighter
@@ -90,8 +88,7 @@ namespace AvatarFighter
         {
             if (g.HasLeftSession) return;
             LocalNetworkGamer myGamer = session.LocalGamers[0];
-            writer.Write((byte)PacketType.Custom);
-            writer.Write((byte)PacketTypeCusX.GamerQueue);
+            writer.Write((byte)PacketTypeLobby.GamerQueue);
             foreach (NetworkGamer gg in gamerQueue)
             {
                 writer.Write(gg.Id);
@@ -119,7 +116,7 @@ namespace AvatarFighter
                     {
                         // try disabling their voice
                         LocalNetworkGamer myGamer = session.LocalGamers[0];
-                        writer.Write((byte)PacketType.DisableVoice);
+                        writer.Write((byte)PacketTypeLobby.DontTalkToMe);
                         myGamer.SendData(writer, SendDataOptions.Reliable, e.Gamer);
                         myGamer.EnableSendVoice(e.Gamer, false);
                     }

@@ -100,7 +100,7 @@ namespace AvatarFighter
             }
         }
 
-        public static void StopMusic(AudioStopOptions o)
+        public static void StopMusic(AudioStopOptions o = AudioStopOptions.AsAuthored)
         {
             if (Game1.music != null)
                 Game1.music.Stop(o);

@@ -8,7 +8,6 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.Net;
 using System.IO;
-using CustomModelAnimation;
 using Microsoft.Xna.Framework.Audio;
 
 namespace Menus
@@ -158,10 +157,10 @@ namespace Menus
                     selectionMade = true;
                     picked = true;
                     character = (CharacterType)selectedIndex;
-                    if (AvatarFighter.Sounds.PUNK + selectedIndex <= AvatarFighter.Sounds.ALIEN)
+                    if (AvatarFighter.Sounds.Ryan + selectedIndex <= AvatarFighter.Sounds.NewGirl)
                     {
 
-                        AvatarFighter.Sound.Play(AvatarFighter.Sounds.PUNK + selectedIndex);
+                        AvatarFighter.Sound.Play(AvatarFighter.Sounds.Ryan + selectedIndex);
                     }
                     return;
                 };

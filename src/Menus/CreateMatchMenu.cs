@@ -1,5 +1,4 @@
 using Microsoft.Xna.Framework;
-using MovieClips.Skins;
 using MovieClips;
 using Microsoft.Xna.Framework.Graphics;
 

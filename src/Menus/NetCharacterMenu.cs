@@ -146,7 +146,7 @@ namespace Menus
 
             int x = 360, y = 210;
             const int space = 58;
-            for (MyFightEngine.CharacterType c2 = MyFightEngine.CharacterType.Abe; c2 < MyFightEngine.CharacterType.COUNT; c2++)
+            for (MyFightEngine.CharacterType c2 = MyFightEngine.CharacterType.Abe; c2 < MyFightEngine.CharacterType.MAX; c2++)
             {
                 Vector2 pos = new Vector2(x, Count * space + y);
                 string c_ = c2.ToString();
@@ -169,8 +169,8 @@ namespace Menus
                         picked = true;
                         SendPackets(PacketType.SelectedChar);
                         character = (MyFightEngine.CharacterType)selectedIndices[myIdx];
-                        Sounds char_sound = Sounds.Abe + selectedIndices[myIdx];
-                        if (char_sound <= Sounds.Zombie)
+                        Sounds char_sound = Sounds.Ryan + selectedIndices[myIdx];
+                        if (char_sound <= Sounds.NewGirl)
                             Sound.Play(char_sound);
                     }, this, FontAlignment.CenterWidth); addChild(mi);
             }
@@ -417,8 +417,8 @@ namespace Menus
             pickTimer[p_idx] = .5f;
             characters[p_idx] = (MyFightEngine.CharacterType)selectedIndices[p_idx]; 
 
-            Sounds char_sound = Sounds.Abe + selectedIndices[p_idx];
-            if (char_sound <= Sounds.Zombie)
+            Sounds char_sound = Sounds.Ryan + selectedIndices[p_idx];
+            if (char_sound <= Sounds.NewGirl)
                 Sound.Play(char_sound);
         }
 

@@ -31,7 +31,7 @@ namespace Menus
         private Dictionary<String, byte> previousHosts = new Dictionary<String, byte>();
 
         #region Constructor
-        public NetInProgressMenu(GameState st, AvailableNetworkSession ans)
+        public NetInProgressMenu(GameState st, AvailableNetworkSession ans = null)
         {
             if (st != GameState.StandBy)
                 state = st;

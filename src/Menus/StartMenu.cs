@@ -64,7 +64,7 @@ namespace Menus
                     {
                         Game1.Player.gamer = Gamer.SignedInGamers[playerIndex];
                         state = MenuState.SelectStorage_1;
-                        if (Storage.State != Storage.StorageState.Unitialized)
+                        if (Storage.State != Storage.StorageState.Default)
                             Storage.Dispose();
                     }
                     break;
@@ -79,13 +79,13 @@ namespace Menus
                         {
                             Game1.Player.gamer = Gamer.SignedInGamers[playerIndex];
                             state = MenuState.SelectStorage_1;
-                            if (Storage.State != Storage.StorageState.Unitialized)
+                            if (Storage.State != Storage.StorageState.Default)
                                 Storage.Dispose();
                         }
                     break;
                 case MenuState.SelectStorage_1:
                     if (!Guide.IsVisible)
-                        if (Storage.State == Storage.StorageState.Unitialized)
+                        if (Storage.State == Storage.StorageState.Default)
                         {
                             Storage.Initialize(Game1.Player.PlayerIndex);
                         }

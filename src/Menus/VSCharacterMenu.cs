@@ -76,7 +76,7 @@ namespace Menus
             int ypos = 210;
             int inc = 58;
 
-            for (c = CharacterType.Abe; c < CharacterType.Count; c++) {
+            for (c = CharacterType.Abe; c < CharacterType.MAX; c++) {
                 MenuItem m = new MenuItem(new Vector2(xpos, (Count * inc) + ypos), c.ToString(), delegate() {
                     if (selectedIndex == 9)
                     {//pick random
@@ -103,8 +103,8 @@ namespace Menus
                     picked = true;
                     character = (CharacterType)selectedIndex;
                     Sounds s;
-                    s = (Sounds)((int)Sounds.CharPick_Abe + selectedIndex);
-                    if (s <= Sounds.CharPick_Garbo) { Sound.Play(s); }
+                    s = (Sounds)((int)Sounds.Ryan + selectedIndex);
+                    if (s <= Sounds.NewGirl) { Sound.Play(s); }
                 }, this, FontAlignment.CenterWidth);
                 this.addChild(m);
             }

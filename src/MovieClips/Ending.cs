@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Graphics;
 using MyFightEngine;
 using MyInput;
 using AvatarFighter;
-using Microsoft.Xna.Framework.Avatar;
 
 namespace MovieClips
 {

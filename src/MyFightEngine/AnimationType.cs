@@ -35,5 +35,7 @@ namespace MyFightEngine
         Hit_High, Hit_Mid, Hit_Stun, Hit_Crouch, Hit_Crouch_Short, Hit_Swept, Hit_Frozen,
         GetUp, Fall, FallQuickRise, Dead, Win,
         MAX,
+        Guard = Block_High, // the standing guard, under the name AIBrain uses
+        NULL = -1,          // no animation
     };
 }
