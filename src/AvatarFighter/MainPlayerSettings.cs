@@ -49,6 +49,7 @@ namespace AvatarFighter
             p.LK = LK;
             p.HK = HK;
             p.moveSet = moveSet;
+            AIBrain.DIFFICULTYSETTING = difficulty;
         }
 
         public void UpdateFromPlayer(Player p)
@@ -61,6 +62,7 @@ namespace AvatarFighter
             HP = p.HP;
             LK = p.LK;
             HK = p.HK;
+            difficulty = AIBrain.DIFFICULTYSETTING;
         }
 
         public static void VerifySettings(ref MainPlayerSettings mps)

@@ -20,6 +20,7 @@ namespace AvatarFighter
             this.threwAttack = src.threwAttack;
             this._connected = src._connected;
             this.justBlocked = src.justBlocked;
+            this.blocked = src.blocked;
             this.justHit = src.justHit;
             this.animTime = src.animTime;
             this.type = src.type;

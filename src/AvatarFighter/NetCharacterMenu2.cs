@@ -149,6 +149,8 @@ namespace AvatarFighter
             }
         }
 
+        protected override void SendPackets(PacketType type) { SendPackets((PacketTypeLobby)type); }
+
         protected void SendPackets(PacketTypeLobby type)
         {
             LocalNetworkGamer gamer1 = null;
@@ -202,7 +204,7 @@ namespace AvatarFighter
 
         protected override void ProcessPackets(GameTime gameTime, NetworkGamer sender, LocalNetworkGamer lng, PacketReader reader)
         {
-            if (sender.IsLocal)
+            if (sender.IsLocal || !game.FightingCheck(sender))
                 return;
 
             PacketTypeLobby type = (PacketTypeLobby)reader.ReadByte();

@@ -89,6 +89,9 @@ namespace AvatarFighter
         protected override void SendPackets(PacketType type)
         {
         }
+        protected new void SendPackets(PacketTypeLobby type)
+        {
+        }
         protected override void ProcessPackets(GameTime gameTime, NetworkGamer sender, LocalNetworkGamer lng, PacketReader reader)
         {
             int ndx = lobbyGame.Player1Check(sender) ? 0 : 1;

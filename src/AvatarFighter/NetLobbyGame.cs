@@ -288,15 +288,15 @@ namespace AvatarFighter
             {
                 int theirPts = (int)Math.Round(NetworkComponent3.Instance.fightPoints[i]);
 
-                theirLeaderInfo = new MyLeaderboardEntry();
+                theirLeaderInfo = gamerQueue[i].IsLocal ? Game1.MainPlayerSettings.leaderboardInfo : Leaderboards.List.Find(e => e.gamertag == gamerQueue[i].Gamertag);
                 theirLeaderInfo.gamertag = gamerQueue[i].Gamertag;
                 theirLeaderInfo.points += theirPts;
                 theirLeaderInfo.when = DateTime.UtcNow;
                 theirLeaderInfo.isLocal = gamerQueue[i].IsLocal;
-                if (gamerQueue[i].IsLocal) Game1.MainPlayerSettings.leaderboardInfo = myLeaderInfo;
 
                 if (whoWon == i + 1) theirLeaderInfo.wins += 1;
                 else theirLeaderInfo.losses += 1;
+                if (gamerQueue[i].IsLocal) Game1.MainPlayerSettings.leaderboardInfo = myLeaderInfo = theirLeaderInfo;
 
                 Leaderboards.AddUser(theirLeaderInfo);
             }
@@ -331,9 +331,9 @@ namespace AvatarFighter
                         networkComponent.Update(gameTime);
                         if (networkComponent != null && networkComponent.allDone)
                         {
-                            if (!pointsAwarded) AwardPoints();
-
                             whoWon = networkComponent.rEngine.playerWon;
+
+                            if (!pointsAwarded) AwardPoints();
 
                             // our fight's public and local gamers are at the front of the queue, so rotate them so they're at the back
                             doneTimer += (float)gameTime.ElapsedGameTime.TotalSeconds;

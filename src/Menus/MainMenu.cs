@@ -9,7 +9,7 @@ namespace Menus
 {
   public class MainMenu : Menu
   {
-    private int started = 0;
+    protected int started = 0;
     public bool transOn = false;
     public float timer = 0;
     private bool trialMenu = false;

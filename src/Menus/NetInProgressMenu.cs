@@ -33,8 +33,7 @@ namespace Menus
         #region Constructor
         public NetInProgressMenu(GameState st, AvailableNetworkSession ans = null)
         {
-            if (st != GameState.StandBy)
-                state = st;
+            state = st;
 
             this.ans = ans;
             font = Game1.MainMenuFont;
@@ -218,6 +217,12 @@ namespace Menus
                                 {
                                     Game1.Menus.Clear();
                                     Game1.Scene.replaceChildren(new NetVersusGame(session_));
+                                }
+                                else
+                                {
+                                    StandByGame.Begin(session_);
+                                    session_ = null;
+                                    Game1.Menus.replaceChildren(new MainMenu());
                                 }
                             }
                         }

@@ -30,7 +30,7 @@ namespace Menus
                     GamePadState state = GamePad.GetState((PlayerIndex)i);
 
                     if (state.Buttons.A == ButtonState.Pressed ||
-                        GamePad.GetState((PlayerIndex)i).Buttons.Start == ButtonState.Pressed)
+                        GamePad.GetState((PlayerIndex)i).Buttons.Start == ButtonState.Pressed || MyInput.Input.StartKeyDown((PlayerIndex)i))
                     {
                         
                         if (Guide.IsVisible)

@@ -134,7 +134,7 @@ namespace Menus
                 for (int i = 0; i < 4; i++)
                 {
                     if (GamePad.GetState((PlayerIndex)i).Buttons.A == ButtonState.Pressed ||
-                        GamePad.GetState((PlayerIndex)i).Buttons.Start == ButtonState.Pressed)
+                        GamePad.GetState((PlayerIndex)i).Buttons.Start == ButtonState.Pressed || Input.StartKeyDown((PlayerIndex)i))
                     {
                         if (Guide.IsVisible) return;
 

@@ -34,6 +34,13 @@ namespace MyInput
         public static int END    = 22;
 
         public static PlayerIndex keyInputPlayer = PlayerIndex.One;
+        static Keys[] keyMap = { Keys.Up, Keys.Down, Keys.Left, Keys.Right, Keys.Z, Keys.X, Keys.A, Keys.S, Keys.E, Keys.R, Keys.Q, Keys.W, Keys.Up, Keys.Down, Keys.Left, Keys.Right };
+
+        public static bool StartKeyDown(PlayerIndex p)
+        {
+            KeyboardState k = Keyboard.GetState();
+            return p == keyInputPlayer && (k.IsKeyDown(Keys.Enter) || k.IsKeyDown(Keys.Z) || k.IsKeyDown(Keys.Space));
+        }
 
         public bool[] buttons;
 
@@ -289,6 +296,15 @@ namespace MyInput
                 buttons[Input.RDOWN] = true;
             else
                 buttons[Input.RDOWN] = false;
+
+            if (playerIndex == keyInputPlayer)
+            {
+                for (int i = 0; i < keyMap.Length; i++)
+                    buttons[i] |= keyboard.IsKeyDown(keyMap[i]);
+                buttons[Input.A] |= keyboard.IsKeyDown(Keys.Space);
+                buttons[Input.BACK] |= keyboard.IsKeyDown(Keys.Escape) || keyboard.IsKeyDown(Keys.Back);
+                buttons[Input.START] |= keyboard.IsKeyDown(Keys.Enter);
+            }
         }
     }
 }

@@ -1,0 +1,12 @@
+using AvatarFighter;
+
+namespace Menus
+{
+    public class NetPauseMenu : PauseMenu
+    {
+        public NetPauseMenu(int plyr) : base(plyr)
+        {
+            Sound.ResumeMusic();
+        }
+    }
+}
