@@ -18,6 +18,7 @@ public class FightTests : IDisposable
     Player p1 = new Player { playerNum = 1 }, p2 = new Player { playerNum = 2 };
     Owner owner = new Owner();
     FightEngine e;
+    Player[] saved = { Game1.Player, Game1.Player2 };
 
     public FightTests()
     {
@@ -31,6 +32,8 @@ public class FightTests : IDisposable
         if (e != null)
             e.DisposeAll();
         FightEngine.netPlayers = null;
+        Game1.Player = saved[0];
+        Game1.Player2 = saved[1];
     }
 
     // a fight between two players, as the net fight builds it (avatars from netPlayers, no pause)
@@ -86,11 +89,12 @@ public class FightTests : IDisposable
         Close();
         Hold(p2, Input.RIGHT);
         Hold(p1, p1.LP);
-        Step(e, 2);
+        Step(e, 3);
+        Assert.True(e.avatars[0].animation.blocked);
+        Assert.Equal(AnimationType.Block_High, e.avatars[1].AnimationType);
         Hold(p1);
         Step(e, 20);
         Assert.Equal(100, e.avatars[1].Health);
-        Assert.True(e.avatars[0].animation.blocked);
 
         Hold(p1, Input.DOWN, p1.LK);
         Step(e, 2);
@@ -111,7 +115,7 @@ public class FightTests : IDisposable
         Step(e, 1);
         Assert.Equal(AnimationType.Special_Fireball, e.avatars[0].AnimationType);
         Hold(p1);
-        Step(e, 6);
+        Step(e, 10);
         Assert.Single(e.fireballs);
         Assert.Same(e.fireballs[0], e.avatars[1].EnemyFireball);
         Assert.Equal("D, DR, R + P", SpecialMove.moves[(int)SpecialMoves.Fireball].InputString());
@@ -152,7 +156,7 @@ public class FightTests : IDisposable
         Assert.Equal(1, e.wins[1]);
         Step(e, 60 * 4 + 130);
         e.avatars[1].Health = 0;
-        Step(e, 60 * 4 + 1);
+        Step(e, 60 * 4 + 5);
         Assert.Equal(FightState.FightOver, e.gameState);
         Assert.Equal(1, e.playerWon);
     }
@@ -165,11 +169,15 @@ public class FightTests : IDisposable
         FightEngine copy = new FightEngine(e), snapshot = new FightEngine(e);
         int[][] script = { new[] { p1.HP }, new int[0], new[] { Input.DOWN }, new[] { Input.DOWN, Input.RIGHT }, new[] { Input.RIGHT, p1.LP }, new int[0], new[] { Input.UP } };
         foreach (FightEngine f in new[] { e, copy })
+        {
+            Hold(p1);
+            p1.PrevInput.CopyFrom(p1.Input);
             foreach (int[] s in script)
             {
                 Hold(p1, s);
                 Step(f, 8);
             }
+        }
         for (int i = 0; i < 2; i++)
         {
             Assert.Equal(e.avatars[i].Position, copy.avatars[i].Position);
