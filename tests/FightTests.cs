@@ -118,7 +118,7 @@ public class FightTests : IDisposable
         Step(e, 10);
         Assert.Single(e.fireballs);
         Assert.Same(e.fireballs[0], e.avatars[1].EnemyFireball);
-        Assert.Equal("D, DR, R + P", SpecialMove.moves[(int)SpecialMoves.Fireball].InputString());
+        Assert.Equal("D DR R + P", SpecialMove.moves[(int)SpecialMoves.Fireball].InputString());
     }
 
     [Fact]

@@ -27,6 +27,7 @@ public class FlowTests
         if (Game1.Player == null)
         {
             Assert.True(GameHarness.StepUntil(() => Top<StartMenu>() != null, 60 * 15));
+            GameHarness.Step(15);
             GameHarness.Press(Keys.Enter);
             bool ok = GameHarness.StepUntil(() => Top<MainMenu>() != null, 300);
             Assert.True(ok, "DBG " + Game1.Menus[0] + " " + (Game1.Menus[0] as StartMenu)?.state + " " + Game1.Player + " " + Storage.State + " keys " + GameHarness.KeysDown.Count);
@@ -101,10 +102,10 @@ public class FlowTests
     [Fact]
     public void DifficultyChosenInOptionsIsSavedAndReadBack()
     {
+        Options();
         Guide.SimulateTrialMode = false;
         try
         {
-            Options();
             GameHarness.Step();
             AIBrain.DIFFICULTYSETTING = AIBrain.AI_Difficulty.Normal;
             Press(Keys.Right);

@@ -1,19 +1,26 @@
+using AvatarFighter;
 using Menus;
+using Microsoft.Xna.Framework.Input;
 using MovieClips;
 using Xunit;
 
 public class StartTests
 {
     [Fact]
-    public void GameGoesFromLoadingThroughIntroToStartMenu()
+    public void GameGoesFromLoadingThroughIntroToStartMenuAndStartMovesOn()
     {
-        AvatarFighter.Game1 game = GameHarness.Start();
-        Assert.IsType<Loading>(AvatarFighter.Game1.Scene[0]);
-        Assert.True(GameHarness.StepUntil(() => AvatarFighter.Game1.Scene.Count > 0 && AvatarFighter.Game1.Scene[0] is Intro, 10));
+        GameHarness.Start();
+        Assert.IsType<Loading>(Game1.Scene[0]);
+        Assert.True(GameHarness.StepUntil(() => Game1.Scene.Count > 0 && Game1.Scene[0] is Intro, 10));
         Assert.True(Loading.Loaded);
         GameHarness.Step(60 * 10);
-        Assert.Empty(AvatarFighter.Game1.Menus);
-        Assert.True(GameHarness.StepUntil(() => AvatarFighter.Game1.Menus.Count > 0 && AvatarFighter.Game1.Menus[0] is StartMenu, 60));
-        Assert.Equal(0, AvatarFighter.Game1.Scene.Count);
+        Assert.Empty(Game1.Menus);
+        Assert.True(GameHarness.StepUntil(() => Game1.Menus.Count > 0 && Game1.Menus[0] is StartMenu, 60));
+        Assert.Equal(0, Game1.Scene.Count);
+
+        GameHarness.Step(Menu.INIT_REPEATDELAY);
+        GameHarness.Press(Keys.Enter);
+        Assert.True(GameHarness.StepUntil(() => Game1.Menus[0] is MainMenu, 300));
+        Assert.NotNull(Game1.Player.gamer);
     }
 }

@@ -7,15 +7,15 @@ namespace Menus
 {
     public class NetErrorMenu : Menu
     {
-        string message;
+        public string message;
 
         public NetErrorMenu(string message) : base(1)
         {
             string line = "";
             foreach (string w in (message ?? "").Split(' '))
             {
-                if (line != "" && Game1.pixelFontSml.MeasureString(line + w).X > 640) { this.message += line + "\n"; line = ""; }
-                line += w + " ";
+                if (line != "" && Game1.pixelFontSml.MeasureString(line + " " + w).X > 640) { this.message += line + "\n"; line = w; }
+                else line = line == "" ? w : line + " " + w;
             }
             this.message += line;
             font = Game1.pixelFontBig;

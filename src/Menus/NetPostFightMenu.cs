@@ -51,7 +51,7 @@ namespace Menus
 
         void Decide()
         {
-            if (mySelected == 1)
+            if (mySelected == 1 || theirSelected == 1)
                 Rematch = false;
             else if (mySelected == 0 && theirSelected == 0 && session_.IsHost)
             {

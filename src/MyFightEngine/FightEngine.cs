@@ -416,8 +416,7 @@ namespace MyFightEngine
                 int u = (int)(200 * MathHelper.Clamp(1 - a.ultCooldown / a.ULT_COOLDOWN, 0, 1));
                 sb.Draw(px, new Rectangle(i == 0 ? x + 300 : x, 76, 200, 8), Color.Black);
                 sb.Draw(px, new Rectangle(i == 0 ? x + 500 - u : x, 76, u, 8), a.ultCooldown <= 0 ? Color.Orange : Color.SteelBlue);
-                string name = CharacterName(a.stats.character == CharacterType.Custom ? CharacterType.Custom : a.stats.character, a.player);
-                MovieClip.MyDrawString(sml, name, new Vector2(i == 0 ? x : x + 500, 90), i == 0 ? FontAlignment.Left : FontAlignment.Right, Color.White, Vector2.One, new Vector2(2));
+                MovieClip.MyDrawString(sml, CharacterName(a.stats.character, a.player), new Vector2(i == 0 ? x : x + 500, 90), i == 0 ? FontAlignment.Left : FontAlignment.Right, Color.White, Vector2.One, new Vector2(2));
                 for (int r = 0; r < wins[i]; r++)
                     sb.Draw(px, new Rectangle(i == 0 ? x + 480 - r * 30 : x + r * 30, 96, 20, 20), Color.Gold);
                 if (a.enemy.combo.Count >= 2)

@@ -87,7 +87,7 @@ namespace MyFightEngine
             {
                 string n = names[(int)motion[i]];
                 n = dir == 1 ? n.Replace('F', 'R').Replace('B', 'L') : n.Replace('F', 'L').Replace('B', 'R');
-                s += (i > 0 ? ", " : "") + n;
+                s += (i > 0 ? " " : "") + n;
             }
             if (withButton)
                 s += button == AttackButton.Punch ? " + P" : " + K";
