@@ -1,12 +1,23 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using AvatarFighter;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+[assembly: Xunit.TestCollectionOrderer("StartTestsFirst", "AvatarFighter.Tests")]
+
+// The test classes share one game: StartTests, which sees it start, runs first, the others then in name order.
+public class StartTestsFirst : Xunit.ITestCollectionOrderer
+{
+    public IEnumerable<Xunit.Abstractions.ITestCollection> OrderTestCollections(IEnumerable<Xunit.Abstractions.ITestCollection> collections)
+    {
+        return collections.OrderBy(c => c.DisplayName.EndsWith(" StartTests") ? 0 : 1).ThenBy(c => c.DisplayName);
+    }
+}
 
 // Starts the one Game1 of the test process as Program does, steps it with a fixed frame time
 // (Game1.FRAMETIME, no waiting on the clock) and presses keys through the keyboard that MyInput.Input reads.
