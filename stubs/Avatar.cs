@@ -81,7 +81,7 @@ namespace Microsoft.Xna.Framework.GamerServices
 
         public bool IsDisposed { get; private set; }
 
-        // a box 0.5 wide, 0.3 deep and Height tall standing on the origin; the root bone moves it
+        // a box 0.5 wide, 0.4 deep and Height tall standing on the origin; the root bone moves it
         public void Draw(IList<Matrix> bones, AvatarExpression expression)
         {
             GraphicsDevice device = AvatarFighter.Game1.Instance.GraphicsDevice;
@@ -89,7 +89,7 @@ namespace Microsoft.Xna.Framework.GamerServices
             {
                 effect = new BasicEffect(device);
                 box = new VertexPositionNormalTexture[36];
-                Vector3 size = new Vector3(0.25f, description.Height, 0.15f);
+                Vector3 size = new Vector3(0.25f, description.Height, 0.2f);
                 Vector3[] n = { Vector3.Right, Vector3.Left, Vector3.Up, Vector3.Down, Vector3.Backward, Vector3.Forward };
                 for (int f = 0; f < 6; f++)
                 {

@@ -29,8 +29,7 @@ public class FlowTests
             Assert.True(GameHarness.StepUntil(() => Top<StartMenu>() != null, 60 * 15));
             GameHarness.Step(15);
             GameHarness.Press(Keys.Enter);
-            bool ok = GameHarness.StepUntil(() => Top<MainMenu>() != null, 300);
-            Assert.True(ok, "DBG " + Game1.Menus[0] + " " + (Game1.Menus[0] as StartMenu)?.state + " " + Game1.Player + " " + Storage.State + " keys " + GameHarness.KeysDown.Count);
+            Assert.True(GameHarness.StepUntil(() => Top<MainMenu>() != null, 300));
         }
         Game1.buyMenu = null;
         Game1.Scene.Clear();
@@ -92,7 +91,10 @@ public class FlowTests
         Press(Keys.Z);
         Press(Keys.Up);
         Assert.Equal(6, o.selectedIndex);
-        GameHarness.Step(60 * 18);
+        GameHarness.KeysDown.Add(Keys.Down);
+        GameHarness.Step(60 * 5);
+        GameHarness.KeysDown.Remove(Keys.Down);
+        GameHarness.Step(15);
         Press(Keys.Up);
         Assert.Equal(5, o.selectedIndex);
         Press(Keys.X);

@@ -21,7 +21,7 @@ public class LobbyTests : IDisposable
     static readonly GameTime frame = new GameTime(TimeSpan.Zero, Game1.FRAMETIME);
     static readonly FieldInfo component = typeof(NetLobbyGame).GetField("networkComponent", BindingFlags.Instance | BindingFlags.NonPublic);
     readonly string port = Environment.GetEnvironmentVariable("AVATARFIGHTER_NET_PORT");
-    readonly Player[] saved = { Game1.Player, Game1.Player2 };
+    readonly Player[] saved;
     readonly int rounds = FightEngine.NUM_ROUNDS;
     readonly List<Peer> room = new List<Peer>();
 
@@ -38,6 +38,7 @@ public class LobbyTests : IDisposable
             Assert.True(GameHarness.StepUntil(() => Game1.Menus.Count > 0 && Game1.Menus[0] is MainMenu, 300));
         }
         Game1.Scene.Clear();
+        saved = new Player[] { Game1.Player, Game1.Player2 };
     }
 
     public void Dispose()
@@ -157,6 +158,7 @@ public class LobbyTests : IDisposable
                 for (int i = 0; i < 2; i++)
                     FightEngine.netPlayers[i].description = looks[i];
                 c.game.ChangeState(NetVersusGame.GameState.DoFight);
+                FightEngine.Instance.avatars[0].Health = FightEngine.Instance.avatars[1].Health = 25;
                 c.net = (NetworkComponent3)component.GetValue(c.game);
             });
         Assert.IsType<NetworkComponent_Lobby>(room[2].net);

@@ -254,7 +254,7 @@ namespace AvatarFighter
             {
                 NetworkGamer sender;
                 session.LocalGamers[0].ReceiveData(reader, out sender);
-                if (sender.IsLocal)
+                if (!FromOpponent(sender))
                     continue;
                 PacketType type = (PacketType)reader.ReadByte();
                 switch (type)
@@ -285,6 +285,11 @@ namespace AvatarFighter
                         break;
                 }
             }
+        }
+
+        protected virtual bool FromOpponent(NetworkGamer sender)
+        {
+            return !sender.IsLocal;
         }
 
         protected virtual void Send()

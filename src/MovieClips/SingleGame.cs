@@ -68,7 +68,7 @@ namespace MovieClips
                 case GameState.VersusScreen:
                     FightEngine.musicIdx = (FightEngine.musicIdx + 1) % 4;
                     p2Fighter = new Character { type = opponents[round], name = FightEngine.CharacterName(opponents[round]) };
-                    difficulty = round * AIBrain.MAX_DIFFICULTY / opponents.Count;
+                    difficulty = System.Math.Min(round, AIBrain.MAX_DIFFICULTY);
                     break;
                 case GameState.DoFight:
                     fighting = true;
