@@ -89,7 +89,7 @@ public class OnlineTests : IDisposable
                 players[i].playerNum = i + 1;
             Enter();
             engine = new FightEngine(2, new Character { type = CharacterType.Abe }, new Character { type = CharacterType.Abe }, new GameInstance());
-            engine.avatars[0].Health = engine.avatars[1].Health = 25;
+            engine.avatars[0].Health = engine.avatars[1].Health = 5;
             net = new NetworkComponent2(s);
         }
 
@@ -123,6 +123,7 @@ public class OnlineTests : IDisposable
         }
         int rounds = FightEngine.NUM_ROUNDS;
         FightEngine.NUM_ROUNDS = 1;
+        Game1.Menus.Clear();
         Side host = new Side(s[0]), client = new Side(s[1]);
         try
         {

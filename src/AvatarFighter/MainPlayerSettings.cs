@@ -68,13 +68,13 @@ namespace AvatarFighter
         public static void VerifySettings(ref MainPlayerSettings mps)
         {
             bool valid = true;
-            if (mps.specialA < 0 || mps.specialA > SpecialMove.moves.Length)
+            if (mps.specialA < 0 || mps.specialA >= SpecialMove.moves.Length)
                 valid = false;
 
-            if (mps.specialB < 0 || mps.specialB > SpecialMove.moves.Length)
+            if (mps.specialB < 0 || mps.specialB >= SpecialMove.moves.Length)
                 valid = false;
 
-            if (mps.ultimate < 0 || mps.ultimate > SpecialMove.ultimates.Length)
+            if (mps.ultimate < 0 || mps.ultimate >= SpecialMove.ultimates.Length)
                 valid = false;
 
             if (mps.moveSet < 0 || ((int)mps.moveSet) >= 9)
