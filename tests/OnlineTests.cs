@@ -155,6 +155,7 @@ public class OnlineTests : IDisposable
     public void RematchNeedsBothConsolesAndQuitOnOneEndsItOnBoth()
     {
         NetworkSession[] s = Pair();
+        Game1.Player = new Player();
         MyLeaderboardEntry a = new MyLeaderboardEntry { gamertag = "a" }, b = new MyLeaderboardEntry { gamertag = "b" };
         for (int quit = 0; quit < 2; quit++)
         {

@@ -22,6 +22,11 @@ namespace AvatarFighter
             Instance = this;
         }
 
+        protected override bool FromOpponent(NetworkGamer sender)
+        {
+            return sender == game.RemoteFighter;
+        }
+
         protected override void SendData(SendDataOptions options)
         {
             byte[] data = ((MemoryStream)writer.BaseStream).ToArray();
