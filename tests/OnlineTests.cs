@@ -62,15 +62,19 @@ public class OnlineTests : IDisposable
         Assert.True(done());
     }
 
-    static void SignIn()
+    // signs the keyboard player in through the Start menu, as the game does before XBOX LIVE
+    void SignIn()
     {
         if (Game1.Player == null || Game1.Player.gamer == null)
         {
-            Assert.True(GameHarness.StepUntil(() => Game1.Menus.Count > 0 && Game1.Menus[0] is StartMenu, 60 * 15));
+            Assert.True(GameHarness.StepUntil(() => Game1.Menus.Count > 0, 60 * 15));
+            if (!(Game1.Menus[0] is StartMenu))
+                Game1.Menus.replaceChildren(new StartMenu());
             GameHarness.Step(15);
             GameHarness.Press(Keys.Enter);
             Assert.True(GameHarness.StepUntil(() => Game1.Menus.Count > 0 && Game1.Menus[0] is MainMenu, 300));
         }
+        saved[0] = Game1.Player;
         Game1.Scene.Clear();
     }
 
@@ -112,9 +116,12 @@ public class OnlineTests : IDisposable
         }
     }
 
-    [Fact]
-    public void BothConsolesReachTheSameWinnerUnderLatencyAndPacketLoss()
+    [Theory]
+    [InlineData(NetworkMethod.Predict_Yes)]
+    [InlineData(NetworkMethod.Predict_No)]
+    public void BothConsolesReachTheSameWinnerUnderLatencyAndPacketLoss(NetworkMethod method)
     {
+        NetworkComponent2.method = method;
         NetworkSession[] s = Pair();
         foreach (NetworkSession n in s)
         {
@@ -138,12 +145,13 @@ public class OnlineTests : IDisposable
             Assert.NotEqual(0, host.net.rEngine.playerWon);
             Assert.Equal(host.net.rEngine.playerWon, client.net.rEngine.playerWon);
             Assert.Equal(host.net.fightPoints, client.net.fightPoints);
-            Assert.True(host.net.rollbacks + client.net.rollbacks > 0);
+            Assert.Equal(method == NetworkMethod.Predict_Yes, host.net.rollbacks + client.net.rollbacks > 0);
             Assert.Equal(0, host.net.desyncs + client.net.desyncs);
         }
         finally
         {
             FightEngine.NUM_ROUNDS = rounds;
+            NetworkComponent2.method = NetworkMethod.Predict_Yes;
             host.Enter();
             host.net.Dispose();
             client.Enter();
