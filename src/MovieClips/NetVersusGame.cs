@@ -211,7 +211,7 @@ namespace MovieClips
         protected void session__SessionEnded(object sender, NetworkSessionEndedEventArgs e)
         {
             ChangeState(GameState.Quit);
-            Game1.Menus.replaceChildren(new NetErrorMenu(e.EndReason.ToString()));
+            Game1.Menus.replaceChildren(new NetErrorMenu(e.EndReason == NetworkSessionEndReason.HostEndedSession ? "Player Quit" : e.EndReason.ToString()));
         }
 
 
