@@ -21,7 +21,7 @@ public class FlowTests
     }
 
     // Signs the keyboard player in through the Start menu once, then shows a fresh Main menu.
-    static MainMenu Main()
+    static MainMenu FreshMainMenu()
     {
         GameHarness.Start();
         if (Game1.Player == null)
@@ -40,7 +40,7 @@ public class FlowTests
 
     static OptionsMenu Options()
     {
-        Main();
+        FreshMainMenu();
         Press(Keys.Down, 4);
         Press(Keys.Z);
         GameHarness.Step(15);
@@ -50,12 +50,12 @@ public class FlowTests
     [Fact]
     public void MainMenuMovesOpensItsItemsAndGoesBackToStart()
     {
-        MainMenu m = Main();
+        MainMenu m = FreshMainMenu();
         Press(Keys.Down, 2);
         Assert.Equal(2, m.selectedIndex);
         Press(Keys.Z);
         Assert.IsType<CharacterMenu>(Top<Menu>());
-        Main();
+        FreshMainMenu();
         Press(Keys.Z);
         Assert.IsType<OfflineMenu>(Top<Menu>());
         GameHarness.Step(15);
@@ -64,7 +64,7 @@ public class FlowTests
         GameHarness.Step(15);
         Press(Keys.X);
         Assert.IsType<StartMenu>(Top<Menu>());
-        Main();
+        FreshMainMenu();
     }
 
     [Fact]
@@ -151,12 +151,12 @@ public class FlowTests
     [Fact]
     public void OfflineModeOpensArcadeAndVersusAfterTheFade()
     {
-        Main();
+        FreshMainMenu();
         Press(Keys.Z);
         GameHarness.Step(15);
         Press(Keys.Z);
         Assert.True(GameHarness.StepUntil(() => Top<CharacterMenu>() != null, 60));
-        Main();
+        FreshMainMenu();
         Press(Keys.Z);
         GameHarness.Step(15);
         Press(Keys.Down);
@@ -174,13 +174,13 @@ public class FlowTests
         }
         Assert.Equal(PlayerIndex.Two, Game1.Player2.Input.playerIndex);
         Assert.IsType<VSCharacterMenu>(Game1.Menus[1]);
-        Main();
+        FreshMainMenu();
     }
 
     [Fact]
     public void PurchaseOpensTheBuyOverlayWhichClosesAgain()
     {
-        Main();
+        FreshMainMenu();
         Press(Keys.Down, 3);
         Press(Keys.Z);
         Assert.IsType<BuyMenu>(Game1.buyMenu);
@@ -194,7 +194,7 @@ public class FlowTests
     [Fact]
     public void LeaderboardKeepsOneEntryPerGamertagThroughWriteAndInitialize()
     {
-        Main();
+        FreshMainMenu();
         Leaderboards.AddUser(new MyLeaderboardEntry { gamertag = "flowTest", wins = 1, isLocal = true });
         Leaderboards.AddUser(new MyLeaderboardEntry { gamertag = "flowTest", wins = 2, isLocal = true });
         Leaderboards.Write(Storage.StorageContainer);

@@ -226,7 +226,7 @@ public class OnlineTests : IDisposable
         StandByGame.Begin(sessions[0]);
         GameHarness.Step(10);
         Assert.True(StandByGame.isWaiting);
-        Assert.Null(NetVersusGame.Instance);
+        Assert.False(Game1.Scene.Count > 0 && Game1.Scene[0] is NetVersusGame);
 
         sessions.Add(NetworkSession.Join(NetworkSession.EndFind(NetworkSession.BeginFind(NetworkSessionType.SystemLink, new List<SignedInGamer>(), p, null, null))[0]));
         Assert.True(GameHarness.StepUntil(() => { sessions[1].Update(); return Game1.Scene.Count > 0 && Game1.Scene[0] is NetVersusGame; }, 600));

@@ -38,6 +38,7 @@ public static class GameHarness
         if (Game == null)
         {
             Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+            Environment.SetEnvironmentVariable("AVATARFIGHTER_SAVE_DIR", Path.Combine(Path.GetTempPath(), "AvatarFighterTests", Guid.NewGuid().ToString("N")));
             Game = new Game1();
             Game.RunOneFrame();
         }
