@@ -17,7 +17,6 @@ using Xunit;
 // each ticked in turn with its own players and engine in the game's statics.
 public class LobbyTests : IDisposable
 {
-    static readonly int version = new Random().Next(1000, 1000000);
     static readonly GameTime frame = new GameTime(TimeSpan.Zero, Game1.FRAMETIME);
     static readonly FieldInfo component = typeof(NetLobbyGame).GetField("networkComponent", BindingFlags.Instance | BindingFlags.NonPublic);
     readonly string port = Environment.GetEnvironmentVariable("AVATARFIGHTER_NET_PORT");
@@ -111,13 +110,10 @@ public class LobbyTests : IDisposable
 
     void Open()
     {
-        NetworkSessionProperties p = new NetworkSessionProperties();
-        p[2] = 1;
-        p[3] = version;
-        room.Add(new Peer(NetworkSession.EndCreate(NetworkSession.BeginCreate(NetworkSessionType.SystemLink, new List<SignedInGamer>(), 6, 0, p, null, null))));
+        room.Add(new Peer(NetTests.Host(6, 0, 1)));
         for (int i = 0; i < 2; i++)
         {
-            room.Add(new Peer(NetworkSession.Join(NetworkSession.EndFind(NetworkSession.BeginFind(NetworkSessionType.SystemLink, new List<SignedInGamer>(), p, null, null))[0])));
+            room.Add(new Peer(NetworkSession.Join(NetTests.Find(1)[0])));
             Tick(() => room.All(c => c.game.gamerQueue.Count == room.Count));
         }
     }

@@ -20,12 +20,12 @@ public class NetTests
         return p;
     }
 
-    static NetworkSession Host(int maxGamers, int privateSlots, int room)
+    internal static NetworkSession Host(int maxGamers, int privateSlots, int room)
     {
         return NetworkSession.EndCreate(NetworkSession.BeginCreate(NetworkSessionType.SystemLink, new List<SignedInGamer>(), maxGamers, privateSlots, Props(room), null, null));
     }
 
-    static AvailableNetworkSessionCollection Find(int? room)
+    internal static AvailableNetworkSessionCollection Find(int? room)
     {
         return NetworkSession.EndFind(NetworkSession.BeginFind(NetworkSessionType.SystemLink, new List<SignedInGamer>(), Props(room), null, null));
     }

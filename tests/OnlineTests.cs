@@ -15,7 +15,6 @@ using Xunit;
 // Online play between two consoles: two sessions of the SystemLink stand-in in this process, on ports of this test's own.
 public class OnlineTests : IDisposable
 {
-    static readonly int version = new Random().Next(1000, 1000000);
     static readonly GameTime frame = new GameTime(TimeSpan.Zero, Game1.FRAMETIME);
     readonly string port = Environment.GetEnvironmentVariable("AVATARFIGHTER_NET_PORT");
     readonly Player[] saved = { Game1.Player, Game1.Player2 };
@@ -40,12 +39,9 @@ public class OnlineTests : IDisposable
     // a host and a client that has joined it
     NetworkSession[] Pair()
     {
-        NetworkSessionProperties p = new NetworkSessionProperties();
-        p[2] = 0;
-        p[3] = version;
-        NetworkSession host = NetworkSession.EndCreate(NetworkSession.BeginCreate(NetworkSessionType.SystemLink, new List<SignedInGamer>(), 2, 0, p, null, null));
+        NetworkSession host = NetTests.Host(2, 0, 0);
         sessions.Add(host);
-        NetworkSession client = NetworkSession.Join(NetworkSession.EndFind(NetworkSession.BeginFind(NetworkSessionType.SystemLink, new List<SignedInGamer>(), p, null, null))[0]);
+        NetworkSession client = NetworkSession.Join(NetTests.Find(0)[0]);
         sessions.Add(client);
         Pump(() => host.RemoteGamers.Count == 1 && client.RemoteGamers.Count == 1, host, client);
         return new NetworkSession[] { host, client };
@@ -218,17 +214,14 @@ public class OnlineTests : IDisposable
     public void StandByTakesThePlayerIntoTheMatchWhenSomeoneJoins()
     {
         SignIn();
-        NetworkSessionProperties p = new NetworkSessionProperties();
-        p[2] = 0;
-        p[3] = version;
-        sessions.Add(NetworkSession.EndCreate(NetworkSession.BeginCreate(NetworkSessionType.SystemLink, new List<SignedInGamer>(), 2, 0, p, null, null)));
+        sessions.Add(NetTests.Host(2, 0, 0));
         Game1.Menus.replaceChildren(new MainMenu());
         StandByGame.Begin(sessions[0]);
         GameHarness.Step(10);
         Assert.True(StandByGame.isWaiting);
         Assert.False(Game1.Scene.Count > 0 && Game1.Scene[0] is NetVersusGame);
 
-        sessions.Add(NetworkSession.Join(NetworkSession.EndFind(NetworkSession.BeginFind(NetworkSessionType.SystemLink, new List<SignedInGamer>(), p, null, null))[0]));
+        sessions.Add(NetworkSession.Join(NetTests.Find(0)[0]));
         Assert.True(GameHarness.StepUntil(() => { sessions[1].Update(); return Game1.Scene.Count > 0 && Game1.Scene[0] is NetVersusGame; }, 600));
         Assert.False(StandByGame.isWaiting);
         Assert.Equal(0, Game1.Menus.Count);

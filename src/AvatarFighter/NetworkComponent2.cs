@@ -97,28 +97,7 @@ namespace AvatarFighter
             try
             {
                 Receive();
-                if (!localDone)
-                {
-                    if (localHave < frame + DELAY)
-                    {
-                        NetInput li = (NetInput)Slot(++localHave).p1Input;
-                        li.toInt = 0;
-                        if (Game1.Menus.Count == 0)
-                            li.to2Bytes = live[0].to2Bytes;
-                        li.approved = true;
-                    }
-                    Rollback();
-                    if (frame <= localHave && (method == NetworkMethod.Predict_No ? HasRemote(frame) : frame - remoteHave <= MAXAHEAD))
-                    {
-                        FightEngine.renderFrame = true;
-                        Step(frame++);
-                        stalled = 0;
-                    }
-                    else
-                        stalled++;
-                    Confirm();
-                }
-                Send();
+                Advance();
             }
             finally
             {
@@ -126,6 +105,32 @@ namespace AvatarFighter
                 Game1.Player2.Input = live[2]; Game1.Player2.PrevInput = live[3];
             }
             allDone = localDone && remoteDone;
+        }
+
+        protected virtual void Advance()
+        {
+            if (!localDone)
+            {
+                if (localHave < frame + DELAY)
+                {
+                    NetInput li = (NetInput)Slot(++localHave).p1Input;
+                    li.toInt = 0;
+                    if (Game1.Menus.Count == 0)
+                        li.to2Bytes = live[0].to2Bytes;
+                    li.approved = true;
+                }
+                Rollback();
+                if (frame <= localHave && (method == NetworkMethod.Predict_No ? HasRemote(frame) : frame - remoteHave <= MAXAHEAD))
+                {
+                    FightEngine.renderFrame = true;
+                    Step(frame++);
+                    stalled = 0;
+                }
+                else
+                    stalled++;
+                Confirm();
+            }
+            Send();
         }
 
         protected void Step(int f)
@@ -249,7 +254,6 @@ namespace AvatarFighter
                 remoteDone = localDone;
                 return;
             }
-            NetInput tmp = new NetInput();
             while (!disposed && session.LocalGamers[0].IsDataAvailable)
             {
                 NetworkGamer sender;
@@ -262,15 +266,7 @@ namespace AvatarFighter
                     case PacketType.Input16:
                     case PacketType.Input32:
                         remoteAck = Math.Max(remoteAck, reader.ReadInt32());
-                        int first = reader.ReadInt32(), n = reader.ReadByte();
-                        for (int i = 0; i < n; i++)
-                        {
-                            if (type == PacketType.Input32)
-                                tmp.toInt = reader.ReadInt32();
-                            else
-                                tmp.Read(reader);
-                            RemoteInput(first + i, tmp.toInt);
-                        }
+                        ReadInputs(type, RemoteInput);
                         break;
                     case PacketType.DoneFighting:
                         remoteDone = true;
@@ -284,6 +280,21 @@ namespace AvatarFighter
                         Game1.Log("peer reports desync at frame " + reader.ReadInt32());
                         break;
                 }
+            }
+        }
+
+        // the frames of an input packet (after its ack): take(frame, input) for each
+        protected void ReadInputs(PacketType type, Action<int, int> take)
+        {
+            NetInput tmp = new NetInput();
+            int first = reader.ReadInt32(), n = reader.ReadByte();
+            for (int i = 0; i < n; i++)
+            {
+                if (type == PacketType.Input32)
+                    tmp.toInt = reader.ReadInt32();
+                else
+                    tmp.Read(reader);
+                take(first + i, tmp.toInt);
             }
         }
 

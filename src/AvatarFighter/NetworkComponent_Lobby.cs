@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Net;
 using MyFightEngine;
 
@@ -18,6 +17,7 @@ namespace AvatarFighter
         public NetworkComponent_Lobby(NetLobbyGame game, NetworkSession session)
             : base(session, game)
         {
+            remoteDone = true; // a spectator waits on no peer
         }
 
         bool Ready(int f)
@@ -25,47 +25,29 @@ namespace AvatarFighter
             return f < DELAY || (inputs[0].ContainsKey(f) && inputs[1].ContainsKey(f));
         }
 
-        public override void Update(GameTime gameTime)
+        protected override void Advance()
         {
-            if (disposed)
-                return;
-            session.Update();
-            if (disposed)
-                return;
-            live[0] = Game1.Player.Input; live[1] = Game1.Player.PrevInput;
-            live[2] = Game1.Player2.Input; live[3] = Game1.Player2.PrevInput;
-            try
+            int n = 0;
+            for (; n < CATCHUP && !localDone && Ready(frame); n++)
             {
-                Receive();
-                int n = 0;
-                for (; n < CATCHUP && !localDone && Ready(frame); n++)
+                NetFrameState2 s = Slot(frame);
+                for (int i = 0; i < 2; i++)
                 {
-                    NetFrameState2 s = Slot(frame);
-                    for (int i = 0; i < 2; i++)
-                    {
-                        NetInput input = (NetInput)(i == 0 ? s.p1Input : s.p2Input);
-                        input.toInt = frame < DELAY ? 0 : inputs[i][frame];
-                        input.approved = true;
-                        inputs[i].Remove(frame);
-                    }
-                    FightEngine.renderFrame = n == CATCHUP - 1 || !Ready(frame + 1);
-                    remoteHave = frame;
-                    Step(frame++);
-                    Confirm();
+                    NetInput input = (NetInput)(i == 0 ? s.p1Input : s.p2Input);
+                    input.toInt = frame < DELAY ? 0 : inputs[i][frame];
+                    input.approved = true;
+                    inputs[i].Remove(frame);
                 }
-                stalled = n == 0 ? stalled + 1 : 0;
+                FightEngine.renderFrame = n == CATCHUP - 1 || !Ready(frame + 1);
+                remoteHave = frame;
+                Step(frame++);
+                Confirm();
             }
-            finally
-            {
-                Game1.Player.Input = live[0]; Game1.Player.PrevInput = live[1];
-                Game1.Player2.Input = live[2]; Game1.Player2.PrevInput = live[3];
-            }
-            allDone = localDone;
+            stalled = n == 0 ? stalled + 1 : 0;
         }
 
         protected override void Receive()
         {
-            NetInput tmp = new NetInput();
             while (!disposed && session.LocalGamers[0].IsDataAvailable)
             {
                 NetworkGamer sender;
@@ -82,16 +64,7 @@ namespace AvatarFighter
                     continue;
                 Dictionary<int, int> mine = inputs[game.Player1Check(sender) ? 0 : 1];
                 reader.ReadInt32();
-                int first = reader.ReadInt32(), n = reader.ReadByte();
-                for (int i = 0; i < n; i++)
-                {
-                    if (type == PacketType.Input32)
-                        tmp.toInt = reader.ReadInt32();
-                    else
-                        tmp.Read(reader);
-                    if (first + i >= frame)
-                        mine[first + i] = tmp.toInt;
-                }
+                ReadInputs(type, (f, input) => { if (f >= frame) mine[f] = input; });
             }
         }
 
