@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
@@ -14,6 +16,8 @@ namespace AvatarFighter
         public ExceptionGame(Exception e)
         {
             exception = e;
+            // MonoGame issue 7353: the disposed Game1's GL context stays queued for deletion after SDL_Quit and crashes this game's loop; drop it.
+            ((IList)typeof(GraphicsDevice).GetField("_disposeContexts", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
             GraphicsDeviceManager graphics = new GraphicsDeviceManager(this);
             graphics.PreferredBackBufferWidth = 1280;
             graphics.PreferredBackBufferHeight = 720;
