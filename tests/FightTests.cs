@@ -121,6 +121,39 @@ public class FightTests : IDisposable
         Assert.Equal("D DR R + P", SpecialMove.moves[(int)SpecialMoves.Fireball].InputString());
     }
 
+    // D DF F D DF F + punch, forward being toward the enemy
+    void Ultimate(Player p, int forward)
+    {
+        foreach (int[] s in new[] { new[] { Input.DOWN }, new[] { Input.DOWN, forward }, new[] { forward }, new[] { Input.DOWN }, new[] { Input.DOWN, forward }, new[] { forward } })
+        {
+            Hold(p, s);
+            Step(e, 3);
+        }
+        Hold(p, forward, p.HP);
+        Step(e, 1);
+        Hold(p);
+    }
+
+    [Fact]
+    public void GroundStompHitsAFighterOnTheGroundButNotOneWhoseInvincibleRuns()
+    {
+        Fight(CharacterType.Punk, CharacterType.Alien);
+        e.avatars[0].ultCooldown = e.avatars[1].ultCooldown = 0;
+        Ultimate(p2, Input.LEFT);
+        Assert.Equal(AnimationType.Ultimate_Alien, e.avatars[1].AnimationType);
+        Step(e, 20);
+        Ultimate(p1, Input.RIGHT);
+        Assert.Equal(AnimationType.Ultimate_Stomp, e.avatars[0].AnimationType);
+        Step(e, 40);
+        Assert.Equal(100, e.avatars[1].Health);
+
+        e.avatars[1].invincible = 0;
+        e.avatars[0].ultCooldown = 0;
+        Ultimate(p1, Input.RIGHT);
+        Step(e, 40);
+        Assert.True(e.avatars[1].Health < 100);
+    }
+
     [Fact]
     public void AThrowIsEscapedWithLightPunchAndKick()
     {

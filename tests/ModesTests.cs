@@ -120,6 +120,10 @@ public class ModesTests
         Assert.DoesNotContain(CharacterType.Abe, game.opponents.GetRange(0, game.opponents.Count - 1));
 
         Assert.True(Run(() => Fighting, 60 * 5));
+        XboxAvatar fighter = FightEngine.Instance.avatars[0].xboxAvatar;
+        System.TimeSpan shown = fighter.customAnimations[0].CurrentPosition;
+        GameHarness.Step(5);
+        Assert.NotEqual(shown, fighter.customAnimations[0].CurrentPosition);
         FinishFight(1);
         Assert.Equal(1, game.round);
         Assert.False(game.fighting);

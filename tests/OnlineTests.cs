@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
@@ -208,6 +209,28 @@ public class OnlineTests : IDisposable
             Guide.SimulateTrialMode = true;
             Game1.isTrial = true;
         }
+    }
+
+    [Fact]
+    public void CreateMatchMenuShowsItsFourItemsAndCreateLobbyOpensARoomThatAnotherConsoleJoins()
+    {
+        SignIn();
+        Game1.Menus.replaceChildren(new CreateMatchMenu());
+        Menu menu = (Menu)Game1.Menus[0];
+        Assert.Equal(new[] { "CREATE MATCH", "CREATE LOBBY", "PRIVATE:", "LOBBY SIZE:" }, new[] { 0, 1, 2, 3 }.Select(i => ((MenuItem)menu[i]).text));
+        GameHarness.Step(15);
+        GameHarness.Press(Keys.Down);
+        GameHarness.Press(Keys.Z);
+        Assert.True(GameHarness.StepUntil(() => Game1.Scene.Count > 0 && Game1.Scene[0] is NetLobbyGame, 600));
+        NetLobbyGame room = (NetLobbyGame)Game1.Scene[0];
+        sessions.Add(room.Session);
+
+        NetworkSessionProperties lobby = new NetworkSessionProperties();
+        lobby[2] = 1;
+        lobby[3] = 4;
+        sessions.Add(NetworkSession.Join(NetworkSession.EndFind(NetworkSession.BeginFind(NetworkSessionType.SystemLink, new List<SignedInGamer>(), lobby, null, null))[0]));
+        Assert.True(GameHarness.StepUntil(() => { sessions[1].Update(); return room.gamerQueue.Count == 2; }, 600));
+        Game1.Scene.Clear();
     }
 
     [Fact]

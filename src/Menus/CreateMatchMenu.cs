@@ -41,8 +41,7 @@ namespace Menus
 				else
 					AvatarFighter.Game1.Menus.replaceChildren (new NetInProgressMenu (NetInProgressMenu.GameState.BeginRoom));
 			}, this, FontAlignment.Left);
-			if (AvatarFighter.Game1.LobbyEnabled)
-				this.addChild (m);
+			this.addChild (m);
 
 			m = new MenuItem (new Vector2 (startX, Count * spacingY + startY),
 				"PRIVATE:",
@@ -62,8 +61,7 @@ namespace Menus
 					NetMenuInterface.SESSION_SIZE = 2;
 				}
 			}, this, FontAlignment.Left);
-			if (AvatarFighter.Game1.LobbyEnabled)
-				this.addChild (m);
+			this.addChild (m);
 
 			this.back_Func = delegate
 			{
@@ -77,9 +75,8 @@ namespace Menus
 			MovieClips.MovieClip.SpriteBatch.Draw (Menu.UI_MainBG, new Vector2 (), Color.White);
 			MovieClips.MovieClip.SpriteBatch.Draw (Menu.UI_Icon, new Vector2 (this.SelectedItem.Position.X - 50, this.SelectedItem.Position.Y+15), new Rectangle (0, 86, 34, 34), Color.White);
 
-			MovieClips.MovieClip.MyDrawString (AvatarFighter.Game1.pixelFontBig, priv ? "ON" : "OFF", this[Count / 2].Position+new Vector2(280, 0),  MovieClips.FontAlignment.Left, Color.White);
-			if (Count > 2)
-				MovieClips.MovieClip.MyDrawString (AvatarFighter.Game1.pixelFontBig, NetMenuInterface.SESSION_SIZE.ToString(), this[3].Position+new Vector2(370, 0),  MovieClips.FontAlignment.Left, Color.White);
+			MovieClips.MovieClip.MyDrawString (AvatarFighter.Game1.pixelFontBig, priv ? "ON" : "OFF", this[2].Position+new Vector2(280, 0),  MovieClips.FontAlignment.Left, Color.White);
+			MovieClips.MovieClip.MyDrawString (AvatarFighter.Game1.pixelFontBig, NetMenuInterface.SESSION_SIZE.ToString(), this[3].Position+new Vector2(370, 0),  MovieClips.FontAlignment.Left, Color.White);
 
 			base.Render (offs);
 		}

@@ -745,7 +745,7 @@ namespace MyFightEngine
                             e.AddFireball(idx, enemy._position.X + (i - 1) * 120, -800 - i * 250, 0, 900, 10, 80, 4, t);
                     return true;
                 case AnimationType.Ultimate_Stomp:
-                    if (spawn && !enemy.IsAirbourne && !enemy.Dead)
+                    if (spawn && !enemy.IsAirbourne && !enemy.Dead && enemy.invincible <= 0)
                     {
                         e.TriggerParticle(ParticleType.StompDust, enemy._position);
                         enemy.ReceiveHit(this, 25, t, enemy._position);

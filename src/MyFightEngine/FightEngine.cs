@@ -10,7 +10,7 @@ namespace MyFightEngine
     public class FightEngine
     {
         public static FightEngine Instance;
-        public static bool renderFrame, ROUNDTIMELIMIT = true;
+        public static bool renderFrame = true, ROUNDTIMELIMIT = true;
         public static int musicIdx, NUM_ROUNDS = 2;
         public const float AVA_MIN_X = -900, AVA_MAX_X = 900, ROUND_TIME = 99;
         public static Player[] netPlayers;
