@@ -169,6 +169,14 @@ public class FightTests : IDisposable
         Hold(p2);
         Step(e, 30);
         Assert.Equal(100, e.avatars[1].Health);
+
+        Step(e, 60);
+        Close();
+        Hold(p1, p1.LP, p1.LK);
+        Step(e, 3);
+        Hold(p1);
+        Step(e, 120);
+        Assert.Equal(88, e.avatars[1].Health);
     }
 
     [Fact]

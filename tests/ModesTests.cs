@@ -220,6 +220,11 @@ public class ModesTests
         Assert.Equal(TutorialGame.TutorialState.SpecialMoves, game.tutorialState);
         Assert.True(FightEngine.Instance.avatars[1].ai.disabled);
         GameHarness.Press(Keys.Enter);
+        game.ChangeTutorialState(TutorialGame.TutorialState.Practice);
+        Assert.Equal(0, Game1.Menus.Count);
+        Assert.Null(Field<string[]>(game, "info"));
+        Assert.False(FightEngine.Instance.avatars[1].ai.disabled);
+        GameHarness.Press(Keys.Enter);
         GameHarness.Step(15);
 
         Choose("MOVE LIST");

@@ -184,6 +184,17 @@ public class OnlineTests : IDisposable
     }
 
     [Fact]
+    public void OnlineCustomizeStyleGoesUpToTheLastFighter()
+    {
+        Game1.Player = new Player();
+        NetCustomizeMenu menu = new NetCustomizeMenu(new NetCharacterMenu(), 0, new Player[] { Game1.Player, new Player() });
+        menu.selectedIndex = 3;
+        for (int i = 0; i < 8; i++)
+            menu.MenuIncrement();
+        Assert.Equal(CharacterType.Jill, Game1.Player.moveSet);
+    }
+
+    [Fact]
     public void FindMatchWithNobodyHostingSaysSoAndReturnsToXboxLive()
     {
         SignIn();
@@ -237,15 +248,23 @@ public class OnlineTests : IDisposable
     public void StandByTakesThePlayerIntoTheMatchWhenSomeoneJoins()
     {
         SignIn();
+        NetworkSession failing = NetTests.Host(2, 0, 0);
+        sessions.Add(failing);
+        failing.GamerJoined += (o, e) => { throw new InvalidOperationException("session lost"); };
+        StandByGame.Begin(failing);
+        GameHarness.Step(2);
+        Assert.False(StandByGame.isWaiting);
+        Assert.Equal(NetworkSessionState.Ended, failing.SessionState);
+
         sessions.Add(NetTests.Host(2, 0, 0));
         Game1.Menus.replaceChildren(new MainMenu());
-        StandByGame.Begin(sessions[0]);
+        StandByGame.Begin(sessions[1]);
         GameHarness.Step(10);
         Assert.True(StandByGame.isWaiting);
         Assert.False(Game1.Scene.Count > 0 && Game1.Scene[0] is NetVersusGame);
 
         sessions.Add(NetworkSession.Join(NetTests.Find(0)[0]));
-        Assert.True(GameHarness.StepUntil(() => { sessions[1].Update(); return Game1.Scene.Count > 0 && Game1.Scene[0] is NetVersusGame; }, 600));
+        Assert.True(GameHarness.StepUntil(() => { sessions[2].Update(); return Game1.Scene.Count > 0 && Game1.Scene[0] is NetVersusGame; }, 600));
         Assert.False(StandByGame.isWaiting);
         Assert.Equal(0, Game1.Menus.Count);
         NetVersusGame.Instance.Quit();

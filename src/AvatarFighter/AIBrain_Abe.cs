@@ -62,10 +62,10 @@ namespace AvatarFighter
             switch (nextState)
             {
                 case AIState.FireballTrap:
-                    aiTag = MyRandom.Next(200) / 100 + 1f;
+                    aiTag = MyRandom.Next(200) / 100f + 1f;
                     break;
                 case AIState.KeepAtDistance:
-                    aiTag = MyRandom.Next(200) / 100 + 2f;
+                    aiTag = MyRandom.Next(200) / 100f + 2f;
                     break;
                 default:
                     base.ChangeAIState(nextState);

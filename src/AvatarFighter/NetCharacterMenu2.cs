@@ -268,7 +268,7 @@ namespace AvatarFighter
                     if (Player.gamer.Privileges.AllowProfileViewing == GamerPrivilegeSetting.Blocked)
                         return;
                     GamerProfile profile = Player.gamer.GetProfile();
-                    System.IO.Stream stream = profile.GetGamerPicture();
+                    using System.IO.Stream stream = profile.GetGamerPicture();
                     Texture2D img = Texture2D.FromStream(Game1.Instance.GraphicsDevice, stream);
 
                     if (myIdx == 0)
@@ -293,7 +293,7 @@ namespace AvatarFighter
                 {
                     GamerProfile profile = game.RemoteFighter.EndGetProfile(ar);
 
-                    System.IO.Stream stream = profile.GetGamerPicture();
+                    using System.IO.Stream stream = profile.GetGamerPicture();
                     img = Texture2D.FromStream(Game1.Instance.GraphicsDevice, stream);
                 }
                 catch

@@ -172,7 +172,7 @@ namespace AvatarFighter
                 try
                 {
                     GamerProfile gp = lobbyGame.gamerQueue[(int)ar.AsyncState].EndGetProfile(ar);
-                    Stream s = gp.GetGamerPicture();
+                    using Stream s = gp.GetGamerPicture();
                     tex = Texture2D.FromStream(Game1.Instance.GraphicsDevice, s);
                 }
                 catch { }

@@ -174,7 +174,14 @@ namespace AvatarFighter
 
         public void GetDescCallback(IAsyncResult target)
         {
-            description = AvatarDescription.EndGetFromGamer(target);
+            try
+            {
+                description = AvatarDescription.EndGetFromGamer(target);
+            }
+            catch (Exception e)
+            {
+                Game1.Instance.errorMsg = "Unable to load avatar description.  Reason: " + e.Message;
+            }
         }
 
 

@@ -118,6 +118,9 @@ namespace AvatarFighter
 
         public static Cue Play(Sounds sound, Vector2 pos)
         {
+            if (muted || !Game1.sfxEnabled || soundbank.IsDisposed)
+                return null;
+
             AudioListener listener = new AudioListener();
             AudioEmitter emitter = new AudioEmitter();
             Cue cue = soundbank.GetCue(cueNames[(int)sound]);

@@ -196,7 +196,7 @@ namespace Menus
                 try
                 {
                     GamerProfile gp = Player.gamer.GetProfile();
-                    Stream gp_pic = gp.GetGamerPicture();
+                    using Stream gp_pic = gp.GetGamerPicture();
                     custom = Texture2D.FromStream(AvatarFighter.Game1.Instance.GraphicsDevice, gp_pic);
                 }
                 catch

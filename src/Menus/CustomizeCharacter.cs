@@ -75,7 +75,7 @@ namespace Menus
                 this.Player.specialA++;
             if (this.SelectedItem == m_specialB && Player.specialB < MyFightEngine.SpecialMove.moves.Length - 1)
                 this.Player.specialB++;
-            if (this.SelectedItem == m_moves && (int)Player.moveSet < 6)
+            if (this.SelectedItem == m_moves && (int)Player.moveSet < 7)
                 Player.moveSet++;
 
             this.currDelay = repeatDelay--;

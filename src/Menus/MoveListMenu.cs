@@ -80,7 +80,7 @@ namespace Menus
             };
 
             MenuItem mi = new MenuItem(new Vector2(menuStartX, Count * menuTextSpacing + menuStartY),
-                "Back", () => { Game1.Menus.replaceChildren(new PauseMenu(playerNum)); }, this, FontAlignment.CenterWidth);
+                "Back", () => { Game1.Menus.replaceChildren(prevMenu); }, this, FontAlignment.CenterWidth);
 
             Avatar a;
 

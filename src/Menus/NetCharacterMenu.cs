@@ -201,7 +201,7 @@ namespace Menus
                 {
                     Texture2D t;
                     GamerProfile g = Player.gamer.GetProfile();
-                    System.IO.Stream picture = g.GetGamerPicture();
+                    using System.IO.Stream picture = g.GetGamerPicture();
                     t = Texture2D.FromStream(Game1.Instance.GraphicsDevice, picture);
                     if (myIdx == 0)
                     {
@@ -243,7 +243,7 @@ namespace Menus
                 try
                 {
                     GamerProfile g = session_.RemoteGamers[0].EndGetProfile(ar);
-                    System.IO.Stream picture = g.GetGamerPicture();
+                    using System.IO.Stream picture = g.GetGamerPicture();
                     tex = Texture2D.FromStream(
                         Game1.Instance.GraphicsDevice, picture);
                 }

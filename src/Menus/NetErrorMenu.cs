@@ -27,8 +27,8 @@ namespace Menus
 
         public override void Render(Vector2 offs)
         {
-            MovieClip.DrawRoundedRectangle(new Rectangle(305, 385, 688, 260));
             MovieClip.SpriteBatch.Draw(Menu.UI_MainBG, Vector2.Zero, Color.White);
+            MovieClip.DrawRoundedRectangle(new Rectangle(305, 385, 688, 260));
             MovieClip.MyDrawString(Game1.pixelFontSml, message, new Vector2(640, 420), FontAlignment.CenterWidth, Color.White);
             base.Render(offs);
         }

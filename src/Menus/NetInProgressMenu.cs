@@ -79,7 +79,7 @@ namespace Menus
         {
             if (previousHosts.ContainsKey(gamertag) && previousHosts[gamertag] < 255)
                 previousHosts[gamertag] = (byte)(previousHosts[gamertag] + 1);
-            else
+            else if (!previousHosts.ContainsKey(gamertag))
                 previousHosts.Add(gamertag, 0);
         }
         #endregion
@@ -369,7 +369,10 @@ namespace Menus
                     case GameState.AcceptInvite:
                         if (async_ != null)
                         {
+                            if (!async_.IsCompleted)
+                                break;
                             session_ = NetworkSession.EndJoinInvited(async_);
+                            async_ = null;
                             isJoinInvite_ = false;
                             Game1.Menus.Clear();
                             if (session_.SessionProperties[3] != 4 || session_.SessionProperties[3] == null)

@@ -116,9 +116,9 @@ namespace Menus
             }
             else
             {
-                DrawRoundedRectangle(new Rectangle(340, 240, 600, 310));
-
                 SpriteBatch.Draw(Game1.pixel, new Rectangle(0, 0, 1280, 720), new Color(0, 0, 0, .4f));
+
+                DrawRoundedRectangle(new Rectangle(340, 240, 600, 310));
 
                 MyDrawString(Game1.pixelFontSml, "\u0088 SELECT " + "\u008B BACK", new Vector2(640, 500), FontAlignment.CenterWidth, Color.White);
                 base.Render(offs);

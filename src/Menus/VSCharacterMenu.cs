@@ -166,7 +166,7 @@ namespace Menus
                 {
                     Texture2D t;
                     GamerProfile p = Player.gamer.GetProfile();
-                    System.IO.Stream pic = p.GetGamerPicture();
+                    using System.IO.Stream pic = p.GetGamerPicture();
                     t = Texture2D.FromStream(Game1.Instance.GraphicsDevice, pic);
                     if (playerNum == 1)
                     {

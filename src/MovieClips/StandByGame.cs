@@ -41,13 +41,13 @@ namespace MovieClips
                 if (MyFightEngine.FightEngine.Instance != null)
                     MyFightEngine.FightEngine.Instance.DisposeAll();
                 NetworkSession s = session;
-                session = null;
                 Game1.Menus.Clear();
                 Game1.Scene.replaceChildren(new NetVersusGame(s));
+                session = null;
             }
             catch (System.Exception e)
             {
-                session = null;
+                Quit(false);
                 Game1.Log(e.Message);
             }
         }

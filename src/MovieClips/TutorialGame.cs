@@ -40,6 +40,9 @@ namespace MovieClips
             tutorialState = s;
             switch (s)
             {
+                case TutorialState.Practice:
+                    info = null;
+                    break;
                 case TutorialState.Menu:
                     Game1.Menus.replaceChildren(new TutorialMenu(this));
                     break;
@@ -59,9 +62,9 @@ namespace MovieClips
                     ChangeState(GameState.Quit);
                     break;
             }
-            if (s == TutorialState.BlockingInfo || s == TutorialState.SpecialMoves)
+            if (s == TutorialState.Practice || s == TutorialState.BlockingInfo || s == TutorialState.SpecialMoves)
             {
-                //the opponent attacks while blocking is practised and stands still for special moves
+                //the opponent attacks in practice and while blocking is practised, and stands still for special moves
                 engine.avatars[1].ai.disabled = s == TutorialState.SpecialMoves;
                 Sound.ResumeMusic();
                 Game1.Menus.Clear();

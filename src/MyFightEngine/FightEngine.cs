@@ -270,7 +270,7 @@ namespace MyFightEngine
                 Sound.Play(Sounds.Throw);
                 return;
             }
-            Rectangle r = Rectangle.Intersect(a.HitArea, d.Collision == Rectangle.Empty ? d.Collision2 : d.Collision);
+            Rectangle r = Rectangle.Intersect(a.HitArea, a.HitArea.Intersects(d.Collision) ? d.Collision : d.Collision2);
             bool hitIt = d.ReceiveHit(a, a.animation.Damage, t, new Vector2(r.Center.X, r.Center.Y));
             a.animation.justHit = hitIt;
             a.animation.justBlocked = a.animation.blocked = !hitIt;
@@ -437,7 +437,10 @@ namespace MyFightEngine
                 if (stateTimer < 1.5f && gameState == FightState.EndRound)
                     msg = avatars[0].Dead || avatars[1].Dead ? "K.O." : "TIME";
                 else
-                    msg = roundWinner == 0 ? "DRAW" : CharacterName(avatars[roundWinner - 1].stats.character, avatars[roundWinner - 1].player) + " WINS";
+                {
+                    int w = gameState == FightState.FightOver ? playerWon : roundWinner;
+                    msg = w == 0 ? "DRAW" : CharacterName(avatars[w - 1].stats.character, avatars[w - 1].player) + " WINS";
+                }
             }
             if (msg != null)
                 MovieClip.MyDrawString(big, msg, new Vector2(640, 280), FontAlignment.CenterWidth, Color.Gold, Vector2.One, new Vector2(4));
