@@ -40,9 +40,8 @@ namespace MovieClips
                     return;
                 if (MyFightEngine.FightEngine.Instance != null)
                     MyFightEngine.FightEngine.Instance.DisposeAll();
-                NetworkSession s = session;
                 Game1.Menus.Clear();
-                Game1.Scene.replaceChildren(new NetVersusGame(s));
+                Game1.Scene.replaceChildren(new NetVersusGame(session));
                 session = null;
             }
             catch (System.Exception e)
