@@ -72,89 +72,74 @@ namespace AvatarFighter
 
             MenuItem m;
             EXEC_FUNC f = null;
+            Viewport vp = Game1.Instance.GraphicsDevice.Viewport;
+            float aspect = (float)vp.Width / (float)Game1.Instance.GraphicsDevice.Viewport.Height;
+
+            projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(FOV), aspect, 1f, 10000f);
+            view = Matrix.CreateLookAt(new Vector3(0, h, 1334.5f), new Vector3(0, h, 0), Vector3.Up);
+
+            int x = 360;
+            int yStart = 210;
+            int yDiv = 58;
+
+            for (CharacterType type = CharacterType.Abe; type < CharacterType.MAX; type++)
             {
+                Vector2 pos = new Vector2(x, Count * yDiv + yStart);
+                string name = type.ToString();
+
+                if (f == null)
                 {
+                    f = () =>
                     {
+                        if (selectedIndex == (int)CharacterType.Random)
                         {
-                            {
-                                {
-                                    {
-                                        Viewport vp = Game1.Instance.GraphicsDevice.Viewport;
-                                        float aspect = (float)vp.Width / (float)Game1.Instance.GraphicsDevice.Viewport.Height;
-
-                                        projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(FOV), aspect, 1f, 10000f);
-                                        view = Matrix.CreateLookAt(new Vector3(0, h, 1334.5f), new Vector3(0, h, 0), Vector3.Up);
-
-                                        int x = 360;
-                                        int yStart = 210;
-                                        int yDiv = 58;
-
-                                        for (CharacterType tmp = CharacterType.Abe; (int)tmp < 10; tmp++)
-                                        {
-                                            Vector2 pos = new Vector2(x, Count * yDiv + yStart);
-                                            string name = tmp.ToString();
-
-                                            if (f == null)
-                                            {
-                                                f = () =>
-                                                {
-                                                    if (selectedIndex == 9)
-                                                    {
-                                                        selectedIndex = selectedIndices[myIdx] = MyRandom.Next(9);
-                                                        LoadAvatar(myIdx);
-                                                    }
-                                                    else
-                                                    {
-                                                        selectedIndices[myIdx] = selectedIndex;
-                                                    }
-
-                                                    avatar.PlayAnimation(AnimationType.Win);
-                                                    pickTimer[myIdx] = .5f;
-                                                    selectionMade = true;
-                                                    picked = true;
-
-                                                    SendPackets(PacketTypeLobby.SelectedChar);
-
-                                                    character = (CharacterType)selectedIndices[myIdx];
-                                                    Sounds s = Sounds.Ryan + selectedIndices[myIdx];
-                                                    if (s <= Sounds.NewGirl)
-                                                        Sound.Play(s);
-                                                };
-                                            }
-
-                                            m = new MenuItem(pos, name, f, this, MovieClips.FontAlignment.CenterWidth);
-                                            addChild(m);
-                                        }
-
-                                        if (myIdx == 1)
-                                        {
-                                            selectedIndex = 3;
-                                        }
-                                        else
-                                        {
-                                            selectedIndices[theirIdx] = 3;
-                                        }
-
-                                        m_custom = this[Count - 2];
-                                        m_random = this[Count - 1];
-                                        back_Func = () =>
-                                        {
-                                        };
-                                    }
-                                }
-                            }
+                            selectedIndex = selectedIndices[myIdx] = MyRandom.Next(9);
+                            LoadAvatar(myIdx);
                         }
-                    }
+                        else
+                        {
+                            selectedIndices[myIdx] = selectedIndex;
+                        }
+
+                        avatar.PlayAnimation(AnimationType.Win);
+                        pickTimer[myIdx] = .5f;
+                        selectionMade = true;
+                        picked = true;
+
+                        SendPackets(PacketTypeLobby.SelectedChar);
+
+                        character = (CharacterType)selectedIndices[myIdx];
+                        Sounds s = Sounds.Ryan + selectedIndices[myIdx];
+                        if (s <= Sounds.NewGirl)
+                            Sound.Play(s);
+                    };
                 }
+
+                m = new MenuItem(pos, name, f, this, MovieClips.FontAlignment.CenterWidth);
+                addChild(m);
             }
+
+            if (myIdx == 1)
+            {
+                selectedIndex = 3;
+            }
+            else
+            {
+                selectedIndices[theirIdx] = 3;
+            }
+
+            m_custom = this[Count - 2];
+            m_random = this[Count - 1];
+            back_Func = () =>
+            {
+            };
         }
 
         protected override void SendPackets(PacketType type) { SendPackets((PacketTypeLobby)type); }
 
         protected void SendPackets(PacketTypeLobby type)
         {
-            LocalNetworkGamer gamer1 = null;
-            gamer1 = session_.LocalGamers[0];
+            LocalNetworkGamer gamer1 = session_.LocalGamers[0];
 
             writer.Write((byte)type);
              switch (type)
@@ -276,7 +261,7 @@ namespace AvatarFighter
                     else
                         custom_2 = img;
 
-                    IAsyncResult ar = game.RemoteFighter.BeginGetProfile(GetRemotePic, null);
+                    game.RemoteFighter.BeginGetProfile(GetRemotePic, null);
                 }
                 catch
                 {
@@ -445,10 +430,10 @@ namespace AvatarFighter
             }
 
             UpdateAvatars(gameTime);
-            MyInput.Input in_ = playerNum == 1 ? Game1.Player.Input : Game1.Player2.Input;
-            MyInput.Input _prev = playerNum == 1 ? Game1.Player.PrevInput : Game1.Player2.PrevInput;
+            MyInput.Input input = playerNum == 1 ? Game1.Player.Input : Game1.Player2.Input;
+            MyInput.Input prevInput = playerNum == 1 ? Game1.Player.PrevInput : Game1.Player2.PrevInput;
 
-            if (!selectionMade && SelectedItem == m_custom && !_prev.buttons[Input.X] && in_.buttons[Input.X])
+            if (!selectionMade && SelectedItem == m_custom && !prevInput.buttons[Input.X] && input.buttons[Input.X])
             {
                 this.customMenu = new NetCustomizeMenu(this, myIdx, players);
                 SendPackets(PacketTypeLobby.Customizing);
