@@ -800,8 +800,8 @@ namespace AvatarFighter
                 case AIState.JumpFireball:
                     if (enemyFireball != null)
                     {
-                        float nup = enemyFireball.Position.X - a.Position.X;
-                        float time = Math.Abs(nup / enemyFireball.Velocity.X);
+                        float fireballDist = enemyFireball.Position.X - a.Position.X;
+                        float time = Math.Abs(fireballDist / enemyFireball.Velocity.X);
                         if (time < 0.65f && a.CanJump)
                         {
                             aiState = AIState.JumpIn;
@@ -828,8 +828,7 @@ namespace AvatarFighter
                     a.BUTTON_BLOCK = true;
                     break;
                 case AIState.LightAttack:
-                    int rand = MyRandom.Next(4);
-                    switch (rand)
+                    switch (MyRandom.Next(4))
                     {
                         case 0:
                             PlayAnimation(CPUstats.LP);

@@ -40,7 +40,7 @@ namespace AvatarFighter
                 ChangeAIState(AIState.Special_1);
             }
             // Handle FireBall Trap if we're at far enough distance to fireball trap.
-            if (difficulty == 5)
+            if (difficulty == MAX_DIFFICULTY)
             {
             if (atTheWall)      // Fireball server.
             {

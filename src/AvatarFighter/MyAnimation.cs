@@ -307,7 +307,7 @@ namespace AvatarFighter
                 else   // else, clamp to max time
                 {
                     animTime = AnimTimeLength;
-                    if ((int)type < (int)AnimationType.Dead)    // then end the animation (once done)
+                    if (type < AnimationType.Dead)    // then end the animation (once done)
                         return false;
                 }
             }

@@ -64,7 +64,7 @@ namespace AvatarFighter
             avatars[p_idx].PlayAnimation(AnimationType.Win);
             pickTimer[p_idx] = 0.5f;
             characters[p_idx] = (MyFightEngine.CharacterType)selectedIndices[p_idx];
-            Sounds whoSound = (Sounds)(int)Sounds.Ryan + selectedIndices[p_idx];
+            Sounds whoSound = Sounds.Ryan + selectedIndices[p_idx];
             if (whoSound <= Sounds.NewGirl) Sound.Play(whoSound);
         }
 

@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.Input;
-using AvatarFighter;
 
 namespace AvatarFighter
 {

@@ -29,7 +29,7 @@ namespace AvatarFighter
         public static NetLobbyGame Instance;
         public List<NetworkGamer> gamerQueue = new List<NetworkGamer>();
 
-        public List<NetworkGamer> Specators
+        public List<NetworkGamer> Spectators
         {
             get
             {
@@ -251,8 +251,8 @@ namespace AvatarFighter
                     if (!imFighting) otherIdx = 1; // hack for how netengine deals with players
                     Game1.Player2 = players[otherIdx];
 
-                    p1Fighter = new Character() { @type = characters[0], name = FightEngine.CharacterName(characters[0], players[0]) };
-                    p2Fighter = new Character() { @type = characters[1], name = FightEngine.CharacterName(characters[1], players[1]) };
+                    p1Fighter = new Character() { type = characters[0], name = FightEngine.CharacterName(characters[0], players[0]) };
+                    p2Fighter = new Character() { type = characters[1], name = FightEngine.CharacterName(characters[1], players[1]) };
                     timer = -0.5f;
                     gameState = nextState;
                     break;

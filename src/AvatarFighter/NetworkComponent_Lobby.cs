@@ -62,9 +62,9 @@ namespace AvatarFighter
                 }
                 if (type != PacketType.Input16 && type != PacketType.Input32)
                     continue;
-                Dictionary<int, int> mine = inputs[game.Player1Check(sender) ? 0 : 1];
+                Dictionary<int, int> senderInputs = inputs[game.Player1Check(sender) ? 0 : 1];
                 reader.ReadInt32();
-                ReadInputs(type, (f, input) => { if (f >= frame) mine[f] = input; });
+                ReadInputs(type, (f, input) => { if (f >= frame) senderInputs[f] = input; });
             }
         }
 

@@ -63,8 +63,7 @@ namespace AvatarFighter
 
         public static Cue GetCue(Sounds sound)
         {
-            Cue cue = soundbank.GetCue(cueNames[(int)sound]);
-            return cue;
+            return soundbank.GetCue(cueNames[(int)sound]);
         }
 
         public static Cue Play(Sounds sound)

@@ -166,7 +166,7 @@ namespace AvatarFighter
             {
                 return Matrix.CreateScale(2f) *
                     Matrix.CreateFromYawPitchRoll(this.Rotation.Y, this.Rotation.X, this.Rotation.Z) *
-                    Matrix.CreateTranslation(new Vector3(this.Position.X, (float)-posYOff, this.Position.Z));
+                    Matrix.CreateTranslation(new Vector3(this.Position.X, -posYOff, this.Position.Z));
             }
         }
 
