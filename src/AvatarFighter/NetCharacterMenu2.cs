@@ -157,7 +157,7 @@ namespace AvatarFighter
                     Game1.MainPlayerSettings.leaderboardInfo.Write(writer);
                     break;
                 case PacketTypeLobby.LeaderboardEntry:
-                    MyLeaderboardEntry entry = Leaderboards.List[leadboardSendIdx++];
+                    MyLeaderboardEntry entry = Leaderboards.List[leaderboardSendIdx++];
                     entry.Write(writer);
                     gamer1.SendData(writer, SendDataOptions.None);
                     return;
@@ -371,8 +371,8 @@ namespace AvatarFighter
             {
                 if (leaderboardsSent < Leaderboards.List.Count)
                 {
-                    if (leadboardSendIdx >= Leaderboards.List.Count) 
-                        leadboardSendIdx = 0;
+                    if (leaderboardSendIdx >= Leaderboards.List.Count) 
+                        leaderboardSendIdx = 0;
                     SendPackets(PacketTypeLobby.LeaderboardEntry);
                     leaderboardsSent++;
                 }

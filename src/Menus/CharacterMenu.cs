@@ -119,7 +119,7 @@ namespace Menus
 
             
 
-            for (CharacterType charI = CharacterType.Abe; (int)charI < 10; charI++)
+            for (CharacterType charI = CharacterType.Abe; charI < CharacterType.MAX; charI++)
             {
                 Vector2 pos = new Vector2(startx, Count * dY + startY);
                 String text = charI.ToString();
@@ -128,7 +128,7 @@ namespace Menus
                 {
                     //check if locked
                     //go to buy menu
-                    if (selectedIndex == 9)
+                    if (selectedIndex == (int)CharacterType.Random)
                     {
                         if (AvatarFighter.Game1.isTrial)
                         {
@@ -444,7 +444,7 @@ namespace Menus
             AvatarFighter.Game1.Instance.GraphicsDevice.Clear(
                     ClearOptions.DepthBuffer,
                     Color.CornflowerBlue, 1.0f, 0);
-            if (p1_avatar != null && p1_avatar.xboxAvatar != null && selectedIndex != 9)
+            if (p1_avatar != null && p1_avatar.xboxAvatar != null && selectedIndex != (int)CharacterType.Random)
             {
                 p1_avatar.xboxAvatar.DrawCharSelect(
                                                     view, projection, 1);
@@ -509,7 +509,7 @@ namespace Menus
 
             if (transTimer <= 1f)
             {
-                float alpha = MathHelper.Clamp((0.5f - (float)(this.transTimer)) / 0.5f, 0f, 1f);
+                float alpha = MathHelper.Clamp((0.5f - this.transTimer) / 0.5f, 0f, 1f);
                 MovieClips.MovieClip.SpriteBatch.Draw(AvatarFighter.Game1.pixel, new Rectangle(0, 0, 1280, 720), new Color(0f, 0f, 0f, alpha));
             }
         }

@@ -34,34 +34,34 @@ namespace Menus
             prevMenu = pMenu;
             int menu_x = playerNum == 1 ? 200 : 720;
             int menu_y = 190;
-            int menu_delay = 58;
+            int menu_spacing = 58;
 
-            m_lp = new MenuItem(new Vector2(menu_x, Count * menu_delay + menu_y), "LIGHT PUNCH:", delegate()
+            m_lp = new MenuItem(new Vector2(menu_x, Count * menu_spacing + menu_y), "LIGHT PUNCH:", delegate()
             {
                  reassign = Button.LP;                 
              }, this, FontAlignment.Left);
             addChild(m_lp);
 
-            m_hp = new MenuItem(new Vector2(menu_x, Count * menu_delay + menu_y), "HEAVY PUNCH:", delegate()
+            m_hp = new MenuItem(new Vector2(menu_x, Count * menu_spacing + menu_y), "HEAVY PUNCH:", delegate()
             {
                 reassign = Button.HP;                 
             }, this, FontAlignment.Left);
             addChild(m_hp);
 
-            m_lk = new MenuItem(new Vector2(menu_x, Count * menu_delay + menu_y), "LIGHT KICK:", delegate()
+            m_lk = new MenuItem(new Vector2(menu_x, Count * menu_spacing + menu_y), "LIGHT KICK:", delegate()
             {
                 reassign = Button.LK;                 
             }, this, FontAlignment.Left);
             addChild(m_lk);
 
-            m_hk = new MenuItem(new Vector2(menu_x, Count * menu_delay + menu_y), "HEAVY KICK:", delegate()
+            m_hk = new MenuItem(new Vector2(menu_x, Count * menu_spacing + menu_y), "HEAVY KICK:", delegate()
             {
                 reassign = Button.HK;                 
             }, this, FontAlignment.Left);
             addChild(m_hk);
 
 
-            m_auto = new MenuItem(new Vector2(menu_x, Count * menu_delay + menu_y), "AUTO BLOCKING:", delegate()
+            m_auto = new MenuItem(new Vector2(menu_x, Count * menu_spacing + menu_y), "AUTO BLOCKING:", delegate()
             {
                 Player.autoBlock = !Player.autoBlock;
             }, this, FontAlignment.Left);

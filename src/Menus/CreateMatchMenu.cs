@@ -56,9 +56,9 @@ namespace Menus
 				delegate
 			{
 				NetMenuInterface.SESSION_SIZE++;
-				if (NetMenuInterface.SESSION_SIZE > 6)
+				if (NetMenuInterface.SESSION_SIZE > NetMenuInterface.MAX_SESSION_SIZE)
 				{
-					NetMenuInterface.SESSION_SIZE = 2;
+					NetMenuInterface.SESSION_SIZE = NetMenuInterface.MIN_SESSION_SIZE;
 				}
 			}, this, FontAlignment.Left);
 			this.addChild (m);

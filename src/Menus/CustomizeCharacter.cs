@@ -127,10 +127,10 @@ namespace Menus
 
 
             if (Player.specialA >= MyFightEngine.SpecialMove.moves.Length || Player.specialA < 0)
-                Player.specialA = (int)MathHelper.Clamp(Player.specialA, 0, MyFightEngine.SpecialMove.moves.Length - 1);
+                Player.specialA = MathHelper.Clamp(Player.specialA, 0, MyFightEngine.SpecialMove.moves.Length - 1);
             if (Player.specialB >= MyFightEngine.SpecialMove.moves.Length || Player.specialB < 0)
-                Player.specialB = (int)MathHelper.Clamp(Player.specialB, 0, MyFightEngine.SpecialMove.moves.Length - 1);
-            if (Player.moveSet >= (MyFightEngine.CharacterType)8 || Player.moveSet < 0)
+                Player.specialB = MathHelper.Clamp(Player.specialB, 0, MyFightEngine.SpecialMove.moves.Length - 1);
+            if (Player.moveSet >= MyFightEngine.CharacterType.Custom || Player.moveSet < 0)
                 Player.moveSet = (MyFightEngine.CharacterType)MathHelper.Clamp((int)Player.moveSet, 0, 8);
 
             base.Update(gameTime);
@@ -351,10 +351,10 @@ namespace Menus
 
 
             if (Player.specialA >= MyFightEngine.SpecialMove.moves.Length || Player.specialA < 0)
-                Player.specialA = (int)MathHelper.Clamp(Player.specialA, 0, MyFightEngine.SpecialMove.moves.Length - 1);
+                Player.specialA = MathHelper.Clamp(Player.specialA, 0, MyFightEngine.SpecialMove.moves.Length - 1);
             if (Player.specialB >= MyFightEngine.SpecialMove.moves.Length || Player.specialB < 0)
-                Player.specialB = (int)MathHelper.Clamp(Player.specialB, 0, MyFightEngine.SpecialMove.moves.Length - 1);
-            if (Player.moveSet >= (MyFightEngine.CharacterType)8 || Player.moveSet < 0)
+                Player.specialB = MathHelper.Clamp(Player.specialB, 0, MyFightEngine.SpecialMove.moves.Length - 1);
+            if (Player.moveSet >= MyFightEngine.CharacterType.Custom || Player.moveSet < 0)
                 Player.moveSet = (MyFightEngine.CharacterType)MathHelper.Clamp((int)Player.moveSet, 0, 8);
 
             base.Update(gameTime);
@@ -492,7 +492,6 @@ namespace Menus
                 MovieClips.MovieClip.MyDrawString(Font, text, Position,specialAlignment, color, new Vector2(scale, scale), Vector2.One * 2);
                 return;
             }
-            Font.MeasureString(text);
             MovieClips.MovieClip.MyDrawString(Font, text, offs, MovieClips.FontAlignment.Center, color, new Vector2(scale, scale), Vector2.One * 2);
             base.Render(offs);
         }

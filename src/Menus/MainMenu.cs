@@ -95,7 +95,7 @@ namespace Menus
       }, this, FontAlignment.Left);
       this.addChild(item);
 
-      for (int i = 4; i < Count; i++)
+      for (int i = maxShown; i < Count; i++)
         this[i].visible = false;
 
       back_Func = () =>

@@ -171,7 +171,7 @@ namespace Menus
                             if (menuWrapping)
                                 selectedIndex %= Count;
                             else
-                                selectedIndex = (int)MathHelper.Clamp(selectedIndex, 0, Count - 1);
+                                selectedIndex = MathHelper.Clamp(selectedIndex, 0, Count - 1);
 
                             if (MovedDown != null)
                             {

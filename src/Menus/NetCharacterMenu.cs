@@ -18,7 +18,7 @@ namespace Menus
         const float LEADERBOARDSENDRATE = .2f;
 
         protected bool skipUpdate = false;
-        protected static int leadboardSendIdx = 0;
+        protected static int leaderboardSendIdx = 0;
 
         protected PacketReader reader = new PacketReader();
         protected PacketWriter writer = new PacketWriter();
@@ -149,11 +149,10 @@ namespace Menus
             for (MyFightEngine.CharacterType c2 = MyFightEngine.CharacterType.Abe; c2 < MyFightEngine.CharacterType.MAX; c2++)
             {
                 Vector2 pos = new Vector2(x, Count * space + y);
-                string c_ = c2.ToString();
-                MenuItem mi = new MenuItem(pos, c_,
+                MenuItem mi = new MenuItem(pos, c2.ToString(),
                     delegate
                     {
-                        if (selectedIndex == 9)
+                        if (selectedIndex == (int)MyFightEngine.CharacterType.Random)
                         {
                             selectedIndex = selectedIndices[myIdx] = MyRandom.Next(9);
                             LoadAvatar(myIdx);
@@ -288,10 +287,8 @@ namespace Menus
 
         protected virtual void SendPackets(PacketType type)
         {
-            LocalNetworkGamer l = null;
-            NetworkGamer r = null;
-            l = session_.LocalGamers[0];
-            r = session_.RemoteGamers[0];
+            LocalNetworkGamer l = session_.LocalGamers[0];
+            NetworkGamer r = session_.RemoteGamers[0];
 
             writer.Write((byte)type);
             switch (type)
@@ -313,7 +310,7 @@ namespace Menus
                     Game1.MainPlayerSettings.leaderboardInfo.Write(writer);
                     break;
                 case PacketType.LeaderboardEntry:
-                    MyLeaderboardEntry e = Leaderboards.List[leadboardSendIdx++];
+                    MyLeaderboardEntry e = Leaderboards.List[leaderboardSendIdx++];
                     e.Write(writer);
 
                     l.SendData(writer, SendDataOptions.None, r);
@@ -395,10 +392,10 @@ namespace Menus
                     LoadAvatar(theirIdx);
                     break;
                 case PacketType.Character:
-                    SetCharacter(theirIdx, (int)reader.ReadInt32());
+                    SetCharacter(theirIdx, reader.ReadInt32());
                     break;
                 case PacketType.SelectedChar:
-                    PickCharacter(theirIdx, (int)reader.ReadInt32());
+                    PickCharacter(theirIdx, reader.ReadInt32());
                     break;
             }
         }
@@ -526,9 +523,9 @@ namespace Menus
             {
                 if (leaderboardsSent < Leaderboards.List.Count)
                 {
-                    if (leadboardSendIdx >= Leaderboards.List.Count)
+                    if (leaderboardSendIdx >= Leaderboards.List.Count)
                     {
-                        leadboardSendIdx = 0;
+                        leaderboardSendIdx = 0;
                     }
                     SendPackets(PacketType.LeaderboardEntry);
                     leaderboardsSent++;
@@ -703,7 +700,7 @@ namespace Menus
             for (int i = 0; i < 2; i++)
             {
                 MyFightEngine.Avatar a = avatars[i];
-                if (a == null || a.xboxAvatar == null || selectedIndices[i] == 9)
+                if (a == null || a.xboxAvatar == null || selectedIndices[i] == (int)MyFightEngine.CharacterType.Random)
                     continue;
 
                 a.xboxAvatar.DrawCharSelect(view, projection, i == 0 || a.AnimationType == MyFightEngine.AnimationType.Win? 1 : -1);

@@ -16,13 +16,12 @@ namespace Menus
             MovedDown += ScrollPastBottomVisible;
             foreach (AvailableNetworkSession s in sessions)
             {
-                AvailableNetworkSession a = s;
                 MenuItem m = new MenuItem(new Vector2(400, Count * scrollHeight + 410), s.HostGamertag, () =>
                 {
-                    Game1.Menus.replaceChildren(new NetInProgressMenu(NetInProgressMenu.GameState.CustomJoining, a));
+                    Game1.Menus.replaceChildren(new NetInProgressMenu(NetInProgressMenu.GameState.CustomJoining, s));
                 }, this, FontAlignment.Left);
                 m.visible = Count < maxShown;
-                m.tag = a;
+                m.tag = s;
                 addChild(m);
             }
             back_Func = () =>

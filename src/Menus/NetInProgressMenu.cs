@@ -46,8 +46,7 @@ namespace Menus
             {
                 try
                 {
-                    AsyncCallback callback = new AsyncCallback(this.AsyncCallback);
-                    Guide.BeginShowMessageBox("Alert", "You currently have an open match waiting for players.  Do you want to close the match?", new string[] { "YES", "NO" }, 0, MessageBoxIcon.Alert, callback, null);
+                    Guide.BeginShowMessageBox("Alert", "You currently have an open match waiting for players.  Do you want to close the match?", new string[] { "YES", "NO" }, 0, MessageBoxIcon.Alert, CloseMatchCallback, null);
                 }
                 catch
                 {
@@ -62,7 +61,7 @@ namespace Menus
             });
         }
 
-        private void AsyncCallback(IAsyncResult ar)
+        private void CloseMatchCallback(IAsyncResult ar)
         {
             if (Guide.EndShowMessageBox(ar) == 0)
             {
@@ -127,14 +126,11 @@ namespace Menus
                         {
                             isFinding_ = true;
                             NetworkSessionProperties properties = new NetworkSessionProperties();
-                            properties[2] = (int?)1;
-                            properties[3] = (int?)4;
+                            properties[(int)SessionProperty.IsRoom] = 1;
+                            properties[(int)SessionProperty.Version] = 4;
                             
                             var gamer = Game1.Player.gamer;
                             async_ = NetworkSession.BeginFind(NetworkSessionType.SystemLink, new List<SignedInGamer> { gamer }, properties, null, null);
-                        }
-                        else
-                        {
                         }
                         break;
                     case GameState.BeginPrivateRoom:
@@ -157,16 +153,12 @@ namespace Menus
                         {
                             isCreate_ = true;
                             NetworkSessionProperties properties = new NetworkSessionProperties();
-                            properties[0] = Game1.MainPlayerSettings.leaderboardInfo.wins;
-                            properties[1] = Game1.MainPlayerSettings.leaderboardInfo.points;
-                            properties[2] = (int?)1;
-                            properties[3] = (int?)4;
+                            properties[(int)SessionProperty.Wins] = Game1.MainPlayerSettings.leaderboardInfo.wins;
+                            properties[(int)SessionProperty.Points] = Game1.MainPlayerSettings.leaderboardInfo.points;
+                            properties[(int)SessionProperty.IsRoom] = 1;
+                            properties[(int)SessionProperty.Version] = 4;
                             
                             async_ = NetworkSession.BeginCreate(NetworkSessionType.SystemLink, new List<SignedInGamer> { Game1.Player.gamer }, SESSION_SIZE, SESSION_SIZE - 1, properties, null, null);
-                        }
-                        else
-                        {
-
                         }
                         break;
                     case GameState.BeginRoom:
@@ -189,16 +181,12 @@ namespace Menus
                         {
                             isCreate_ = true;
                             NetworkSessionProperties properties = new NetworkSessionProperties();
-                            properties[0] = Game1.MainPlayerSettings.leaderboardInfo.wins;
-                            properties[1] = Game1.MainPlayerSettings.leaderboardInfo.points;
-                            properties[2] = (int?)1;
-                            properties[3] = (int?)4;
+                            properties[(int)SessionProperty.Wins] = Game1.MainPlayerSettings.leaderboardInfo.wins;
+                            properties[(int)SessionProperty.Points] = Game1.MainPlayerSettings.leaderboardInfo.points;
+                            properties[(int)SessionProperty.IsRoom] = 1;
+                            properties[(int)SessionProperty.Version] = 4;
 
                             async_ = NetworkSession.BeginCreate(NetworkSessionType.SystemLink, new List<SignedInGamer> { Game1.Player.gamer }, SESSION_SIZE, 0, properties, null, null);
-                        }
-                        else
-                        {
-
                         }
                         break;
 
@@ -230,15 +218,11 @@ namespace Menus
                         {
                             isCreate_ = true;
                             NetworkSessionProperties properties = new NetworkSessionProperties();
-                            properties[0] = Game1.MainPlayerSettings.leaderboardInfo.wins;
-                            properties[1] = Game1.MainPlayerSettings.leaderboardInfo.points;
-                            properties[2] = (int?)0;
-                            properties[3] = (int?)4;
+                            properties[(int)SessionProperty.Wins] = Game1.MainPlayerSettings.leaderboardInfo.wins;
+                            properties[(int)SessionProperty.Points] = Game1.MainPlayerSettings.leaderboardInfo.points;
+                            properties[(int)SessionProperty.IsRoom] = 0;
+                            properties[(int)SessionProperty.Version] = 4;
                             async_ = NetworkSession.BeginCreate(NetworkSessionType.SystemLink, new List<SignedInGamer> { Game1.Player.gamer }, 2, 0, properties, null, null);
-                        }
-                        else
-                        {
-
                         }
                         break;
                     case GameState.BeginPrivateHost:
@@ -259,15 +243,11 @@ namespace Menus
                         {
                             isCreate_ = true;
                             NetworkSessionProperties properties = new NetworkSessionProperties();
-                            properties[0] = Game1.MainPlayerSettings.leaderboardInfo.wins;
-                            properties[1] = Game1.MainPlayerSettings.leaderboardInfo.points;
-                            properties[2] = (int?)0;
-                            properties[3] = (int?)4;
+                            properties[(int)SessionProperty.Wins] = Game1.MainPlayerSettings.leaderboardInfo.wins;
+                            properties[(int)SessionProperty.Points] = Game1.MainPlayerSettings.leaderboardInfo.points;
+                            properties[(int)SessionProperty.IsRoom] = 0;
+                            properties[(int)SessionProperty.Version] = 4;
                             async_ = NetworkSession.BeginCreate(NetworkSessionType.SystemLink, new List<SignedInGamer> { Game1.Player.gamer }, 2, 1, properties, null, null);
-                        }
-                        else
-                        {
-
                         }
                         break;
                     case GameState.Finding:
@@ -290,7 +270,7 @@ namespace Menus
                         else
                         {
                             NetworkSessionProperties properties = new NetworkSessionProperties();
-                            properties[3] = (int?)4;
+                            properties[(int)SessionProperty.Version] = 4;
                             var gamer = Game1.Player.gamer;
                             isFinding_ = true;
                             async_ = NetworkSession.BeginFind(NetworkSessionType.SystemLink, new List<SignedInGamer> { gamer }, properties, null, null);
@@ -324,7 +304,7 @@ namespace Menus
                                 isJoin_ = false;
                                 async_ = null;
                                 Game1.Menus.Clear();
-                                if(session_.SessionProperties[2]==1)
+                                if(session_.SessionProperties[(int)SessionProperty.IsRoom]==1)
                                 Game1.Scene.replaceChildren(new NetLobbyGame(session_));
                                 else
                                 Game1.Scene.replaceChildren(new NetVersusGame(session_));
@@ -334,12 +314,9 @@ namespace Menus
                         {
                             isFinding_ = true;
                             NetworkSessionProperties properties = new NetworkSessionProperties();
-                            properties[3] = (int?)4;
+                            properties[(int)SessionProperty.Version] = 4;
                             var gamer = Game1.Player.gamer;
                             async_ = NetworkSession.BeginFind(NetworkSessionType.SystemLink, new List<SignedInGamer> { gamer }, properties, null, null);
-                        }
-                        else
-                        {
                         }
                         break;
                     case GameState.CustomJoining:
@@ -354,7 +331,7 @@ namespace Menus
                                 async_ = null;
                                 Game1.Menus.Clear();
 
-                                if (session_.SessionProperties[2] == 1)
+                                if (session_.SessionProperties[(int)SessionProperty.IsRoom] == 1)
                                     Game1.Scene.replaceChildren(new NetLobbyGame(session_));
                                 else
                                     Game1.Scene.replaceChildren(new NetVersusGame(session_));
@@ -375,10 +352,10 @@ namespace Menus
                             async_ = null;
                             isJoinInvite_ = false;
                             Game1.Menus.Clear();
-                            if (session_.SessionProperties[3] != 4 || session_.SessionProperties[3] == null)
+                            if (session_.SessionProperties[(int)SessionProperty.Version] != 4 || session_.SessionProperties[(int)SessionProperty.Version] == null)
                                 throw new Exception("Version mismatch");
 
-                            if (session_.SessionProperties[2] == 1)
+                            if (session_.SessionProperties[(int)SessionProperty.IsRoom] == 1)
                                 Game1.Scene.replaceChildren(new NetLobbyGame(session_));
                             else
                                 Game1.Scene.replaceChildren(new NetVersusGame(session_));

@@ -21,7 +21,7 @@ namespace Menus
     {
       int menuStartX = 380;
       int menuStartY = 460;
-      this.scrollHeight = this.scrollHeight = 42;
+      this.scrollHeight = 42;
       MovedUp += new EventHandler(ScrollPastTopVisible);
       MovedDown += new EventHandler(ScrollPastBottomVisible);
       maxShown = 5;
@@ -118,7 +118,7 @@ namespace Menus
         else
         {
           AIBrain.DIFFICULTYSETTING++;
-          if ((int)AIBrain.DIFFICULTYSETTING > 2)
+          if (AIBrain.DIFFICULTYSETTING > AIBrain.AI_Difficulty.Hard)
             AIBrain.DIFFICULTYSETTING = AIBrain.AI_Difficulty.Easy;
         }
       }
@@ -197,7 +197,7 @@ namespace Menus
       MovieClip.SpriteBatch.Draw(Menu.UI_Icon, new Vector2(SelectedItem.Position.X - 50, SelectedItem.Position.Y),
         new Rectangle(0, 86, 34, 34), Color.White);
 
-      MovieClip.MyDrawString(Game1.pixelFontSml, (((char)136)).ToString() + " CHANGE " + (((char)139)).ToString() + " BACK"
+      MovieClip.MyDrawString(Game1.pixelFontSml, ((char)136).ToString() + " CHANGE " + ((char)139).ToString() + " BACK"
       , new Vector2(640, 625), FontAlignment.Center, Color.White);
       if (m_diff.visible)
         MovieClip.MyDrawString(this.font, AIBrain.DIFFICULTYSETTING.ToString().ToUpper(), new Vector2(m_diff.Position.X + 250, m_diff.Position.Y), FontAlignment.Left, Color.White);

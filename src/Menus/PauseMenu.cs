@@ -22,37 +22,37 @@ namespace Menus
         {
             int menu_x = 640;
             int menu_y = 260;
-            int menu_delay = 48;
+            int menu_spacing = 48;
 
             Sound.PauseMusic();
 
-            MenuItem mi = new MenuItem(new Vector2(menu_x, Count * menu_delay + menu_y), "MOVE LIST", delegate()
+            MenuItem mi = new MenuItem(new Vector2(menu_x, Count * menu_spacing + menu_y), "MOVE LIST", delegate()
             {
                 Game1.Menus.replaceChildren(new MoveListMenu(this, playerNum, this));
             }, this, FontAlignment.CenterWidth);
             addChild(mi);
 
-            mi = new MenuItem(new Vector2(menu_x, Count * menu_delay + menu_y), "RESUME FIGHTING", delegate()
+            mi = new MenuItem(new Vector2(menu_x, Count * menu_spacing + menu_y), "RESUME FIGHTING", delegate()
             {
                 Sound.ResumeMusic();
                 Game1.Menus.Clear();
             }, this, FontAlignment.CenterWidth);
             addChild(mi);
 
-            mi = new MenuItem(new Vector2(menu_x, Count * menu_delay + menu_y), "CONTROL CONFIG", delegate()
+            mi = new MenuItem(new Vector2(menu_x, Count * menu_spacing + menu_y), "CONTROL CONFIG", delegate()
             {
                 Game1.Menus.replaceChildren(new ConfigMenu(this, playerNum));
             }, this, FontAlignment.CenterWidth);
             addChild(mi);
 
-            mi = new MenuItem(new Vector2(menu_x, Count * menu_delay + menu_y), "HINTS", delegate()
+            mi = new MenuItem(new Vector2(menu_x, Count * menu_spacing + menu_y), "HINTS", delegate()
             {
                 selectionMade = true;
                 showHints = true;
             }, this, FontAlignment.CenterWidth);
             addChild(mi);
 
-            mi = new MenuItem(new Vector2(menu_x, Count * menu_delay + menu_y), "QUIT TO MENU", delegate()
+            mi = new MenuItem(new Vector2(menu_x, Count * menu_spacing + menu_y), "QUIT TO MENU", delegate()
             {
                 Sound.StopMusic(Microsoft.Xna.Framework.Audio.AudioStopOptions.Immediate);
                 Game1.Menus.Clear();

@@ -37,7 +37,7 @@ namespace Menus
             x = 640;
             y = 400;
             text1 = "";
-            Add(new MenuItem(new Vector2(640, 520), "Press START", new EXEC_FUNC(HitStart), (Menu)this, FontAlignment.Center));
+            Add(new MenuItem(new Vector2(640, 520), "Press START", new EXEC_FUNC(HitStart), this, FontAlignment.Center));
             start_Func = HitStart;
             bg = Game1.Instance.Content.Load<Texture2D>("gfx/ui_mainMenu");
         }

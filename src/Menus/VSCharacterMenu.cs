@@ -78,7 +78,7 @@ namespace Menus
 
             for (c = CharacterType.Abe; c < CharacterType.MAX; c++) {
                 MenuItem m = new MenuItem(new Vector2(xpos, (Count * inc) + ypos), c.ToString(), delegate() {
-                    if (selectedIndex == 9)
+                    if (selectedIndex == (int)CharacterType.Random)
                     {//pick random
                         if (Game1.isTrial)
                         {
@@ -102,8 +102,7 @@ namespace Menus
                     selectionMade = true;
                     picked = true;
                     character = (CharacterType)selectedIndex;
-                    Sounds s;
-                    s = (Sounds)((int)Sounds.Ryan + selectedIndex);
+                    Sounds s = Sounds.Ryan + selectedIndex;
                     if (s <= Sounds.NewGirl) { Sound.Play(s); }
                 }, this, FontAlignment.CenterWidth);
                 this.addChild(m);
@@ -222,7 +221,7 @@ namespace Menus
             }
         }
 
-        public void Update2(GameTime gameTime)
+        public void CheckIfReady(GameTime gameTime)
         {
             CharacterType p1char = CharacterType.Abe;
             CharacterType p2char = CharacterType.Abe;
@@ -301,7 +300,7 @@ namespace Menus
                     LoadGamerPics();
                 }
             }
-            Update2(gameTime);
+            CheckIfReady(gameTime);
             pickTimer -= (float)gameTime.ElapsedGameTime.TotalSeconds;
             if (loadAvatar != selectedIndex)
             {
@@ -451,7 +450,7 @@ namespace Menus
             // Clear the depth buffer
             Game1.Instance.GraphicsDevice.Clear(ClearOptions.DepthBuffer, Color.CornflowerBlue, 1, 0);
 
-            if (avatar != null && avatar.xboxAvatar != null && selectedIndex != 9)
+            if (avatar != null && avatar.xboxAvatar != null && selectedIndex != (int)CharacterType.Random)
             {
                 avatar.xboxAvatar.DrawCharSelect(view, projection, this.playerNum == 1 || avatar.AnimationType == AnimationType.Win ? 1 : -1);
             }

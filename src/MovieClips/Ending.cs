@@ -174,7 +174,7 @@ namespace MovieClips
                 int extra = text.Length <= 3 ? 400 : 370;
                 Vector2 sDim = Game1.pixelFontSml.MeasureString(text[i]);
                 MyDrawString(Game1.pixelFontSml, 
-                    text[i].Substring(0, (int)MathHelper.Clamp(idx - myTotalIdx, 0, text[i].Length)),
+                    text[i].Substring(0, MathHelper.Clamp(idx - myTotalIdx, 0, text[i].Length)),
                     new Vector2(640 - sDim.X / 2, extra+off_y + 55*i),
                     FontAlignment.Left,
                     i <= 2 ? Color.White : Color.Gray);
