@@ -23,7 +23,7 @@ namespace Microsoft.Xna.Framework.GamerServices
 
         public float Height { get { return MyFightEngine.Avatar.MinAvatarHeight + data[0] / 255f * 0.25442278f; } }
 
-        static AvatarDescription FromSeed(Random r)
+        static AvatarDescription FromRandom(Random r)
         {
             byte[] b = new byte[Size];
             r.NextBytes(b);
@@ -32,7 +32,7 @@ namespace Microsoft.Xna.Framework.GamerServices
 
         public static AvatarDescription CreateRandom()
         {
-            return FromSeed(new Random());
+            return FromRandom(new Random());
         }
 
         public static IAsyncResult BeginGetFromGamer(Gamer gamer, AsyncCallback callback, object state)
@@ -40,7 +40,7 @@ namespace Microsoft.Xna.Framework.GamerServices
             int seed = 17;
             foreach (char c in gamer.Gamertag)
                 seed = seed * 31 + c;
-            return DoneResult.Complete(FromSeed(new Random(seed)), callback, state);
+            return DoneResult.Complete(FromRandom(new Random(seed)), callback, state);
         }
 
         public static AvatarDescription EndGetFromGamer(IAsyncResult result)

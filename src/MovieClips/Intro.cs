@@ -21,14 +21,14 @@ namespace MovieClips
     {
         private float timer = 0f;
         private Texture2D logo;
-        private Texture2D logo2;
+        private Texture2D musicCredit;
         private Texture2D menu;
 
         public Intro()
         {
             Sound.PlayMusic(Sounds.MenuMusic);
             logo = Game1.Instance.Content.Load<Texture2D>("gfx/zalnorelLogo");
-            logo2 = Game1.Instance.Content.Load<Texture2D>("gfx/music_credit");
+            musicCredit = Game1.Instance.Content.Load<Texture2D>("gfx/music_credit");
             menu = Game1.Instance.Content.Load<Texture2D>("gfx/ui_mainMenu");
         }
 
@@ -63,11 +63,11 @@ namespace MovieClips
             else if (timer > 6f && timer <= 9.25f)
             {
                 SpriteBatch.Draw(
-                    logo2,
+                    musicCredit,
                     new Vector2(640, 360),
-                    new Rectangle(0, 0, logo2.Width, logo2.Height),
+                    new Rectangle(0, 0, musicCredit.Width, musicCredit.Height),
                     Color.White, 0f,
-                    new Vector2(logo2.Width, logo2.Height) / 2,
+                    new Vector2(musicCredit.Width, musicCredit.Height) / 2,
                     1f,
                     SpriteEffects.None,
                     .1f);

@@ -44,7 +44,7 @@ namespace MovieClips
         }
         protected Character p1Fighter;
         protected Character p2Fighter;
-        protected Menus.NetSessionMenu n;
+        protected Menus.NetSessionMenu sessionMenu;
         protected Menus.NetCharacterMenu charMenu;
         protected Menus.NetPostFightMenu postMenu;
 
@@ -116,7 +116,7 @@ namespace MovieClips
             switch (nextState)
             {
                 case GameState.Lobby:
-                    n = new NetSessionMenu(this, session);
+                    sessionMenu = new NetSessionMenu(this, session);
                     break;
                 case GameState.CharSelect:
                     StandByGame.Finish();
@@ -245,9 +245,9 @@ namespace MovieClips
                     case GameState.Lobby:
                         if (session.SessionState == NetworkSessionState.Playing)
                             ChangeState(GameState.CharSelect);
-                        else if (session.IsHost && n.startGame)
+                        else if (session.IsHost && sessionMenu.startGame)
                             session.StartGame();
-                        n.Update(gameTime);
+                        sessionMenu.Update(gameTime);
                         break;
 
                     case GameState.CharSelect:
@@ -331,7 +331,7 @@ namespace MovieClips
                         postMenu.Update(gameTime);
                         if (postMenu.Rematch != null)
                         {
-                            if ((bool)postMenu.Rematch && postMenu.Rematch == true)
+                            if ((bool)postMenu.Rematch)
                             {
                                 ChangeState(GameState.CharSelect);
                             }
@@ -367,7 +367,7 @@ namespace MovieClips
                 }
                 catch (Exception e)
                 {
-                    Game1.Log(string.Format("{0}", e.Message));
+                    Game1.Log(e.Message);
                 }
                 
                 session = null;
@@ -380,7 +380,7 @@ namespace MovieClips
             switch (gameState)
             {
                 case GameState.Lobby:
-                    n.Render(offs);
+                    sessionMenu.Render(offs);
                     break;
                 case GameState.VersusScreen:
                     float myColor = MathHelper.Clamp((timer - 2f), 0, .5f);

@@ -15,12 +15,12 @@ namespace MovieClips
             session = s;
         }
 
-        public static void Quit(bool b)
+        public static void Quit(bool backToXboxLiveMenu)
         {
             if (session != null)
                 session.Dispose();
             session = null;
-            if (b)
+            if (backToXboxLiveMenu)
                 Game1.Menus.replaceChildren(new Menus.XboxLiveMenu());
         }
 

@@ -18,5 +18,5 @@ namespace MyFightEngine
 
 namespace AvatarFighter
 {
-    public enum Typsdf { ChargingMove, AntiAir, Fireball };
+    public enum SpecialMoveType { ChargingMove, AntiAir, Fireball };
 }

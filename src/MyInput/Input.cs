@@ -158,9 +158,9 @@ namespace MyInput
                     if (buttons[i])
                     {
                         if (i < 8)
-                            b += (byte)((int)1 << i);
+                            b += (byte)(1 << i);
                         else
-                            c += (byte)((int)1 << (i - 8));
+                            c += (byte)(1 << (i - 8));
                     }
                 }
 

@@ -206,8 +206,8 @@ namespace Microsoft.Xna.Framework.Net
     public sealed class NetworkSession : IDisposable
     {
         const int PortRange = 16, TimeoutMs = 5000;
-        enum K : byte { Query, Info, JoinReq, JoinAccept, JoinDeny, Rel, Unrel, Ack, Ping, Leave }
-        enum R : byte { Data, Joined, Left, State }
+        enum DatagramKind : byte { Query, Info, JoinReq, JoinAccept, JoinDeny, Rel, Unrel, Ack, Ping, Leave }
+        enum ReliableKind : byte { Data, Joined, Left, State }
 
         static readonly Stopwatch clock = Stopwatch.StartNew();
         static readonly List<NetworkSession> open = new List<NetworkSession>();
@@ -358,8 +358,8 @@ namespace Microsoft.Xna.Framework.Net
             return m.ToArray();
         }
 
-        // a datagram: [K kind][int session id][byte sender's gamer id][body]
-        static byte[] Msg(K k, int sid, byte from, Action<BinaryWriter> body)
+        // a datagram: [DatagramKind][int session id][byte sender's gamer id][body]
+        static byte[] Msg(DatagramKind k, int sid, byte from, Action<BinaryWriter> body)
         {
             return Bytes(w =>
             {
@@ -458,7 +458,7 @@ namespace Microsoft.Xna.Framework.Net
             Socket s = NewSocket(0);
             try
             {
-                byte[] query = Msg(K.Query, 0, 0, null);
+                byte[] query = Msg(DatagramKind.Query, 0, 0, null);
                 for (int i = 0; i < PortRange; i++)
                     s.SendTo(query, new IPEndPoint(Address, BasePort + i));
                 byte[] buf = new byte[2048];
@@ -469,7 +469,7 @@ namespace Microsoft.Xna.Framework.Net
                     BinaryReader r = Receive(s, buf, out ep);
                     if (r == null)
                         continue;
-                    if ((K)r.ReadByte() != K.Info)
+                    if ((DatagramKind)r.ReadByte() != DatagramKind.Info)
                         continue;
                     AvailableNetworkSession a = new AvailableNetworkSession { EndPoint = ep, Sid = r.ReadInt32(), LocalTag = tag };
                     r.ReadByte();
@@ -499,7 +499,7 @@ namespace Microsoft.Xna.Framework.Net
             Socket s = NewSocket(0);
             try
             {
-                byte[] req = Msg(K.JoinReq, a.Sid, 0, w => w.Write(a.LocalTag));
+                byte[] req = Msg(DatagramKind.JoinReq, a.Sid, 0, w => w.Write(a.LocalTag));
                 byte[] buf = new byte[2048];
                 long end = clock.ElapsedMilliseconds + 4000, next = 0;
                 while (true)
@@ -516,13 +516,13 @@ namespace Microsoft.Xna.Framework.Net
                     BinaryReader r = Receive(s, buf, out ep);
                     if (r == null)
                         continue;
-                    K k = (K)r.ReadByte();
+                    DatagramKind k = (DatagramKind)r.ReadByte();
                     if (r.ReadInt32() != a.Sid || !ep.Equals(a.EndPoint))
                         continue;
                     r.ReadByte();
-                    if (k == K.JoinDeny)
+                    if (k == DatagramKind.JoinDeny)
                         throw new InvalidOperationException(r.ReadString());
-                    if (k != K.JoinAccept)
+                    if (k != DatagramKind.JoinAccept)
                         continue;
                     NetworkSession ns = new NetworkSession(s, a.Sid, false, r.ReadByte(), a.LocalTag);
                     ns.netState = ns.SessionState = (NetworkSessionState)r.ReadByte();
@@ -602,7 +602,7 @@ namespace Microsoft.Xna.Framework.Net
             {
                 netState = state;
                 foreach (NetworkGamer p in peers)
-                    SendRel(p, new byte[] { (byte)R.State, (byte)state, (byte)(gameEnded ? 1 : 0) });
+                    SendRel(p, new byte[] { (byte)ReliableKind.State, (byte)state, (byte)(gameEnded ? 1 : 0) });
                 inbox.Add(() => ApplyState(state, gameEnded));
             }
         }
@@ -631,7 +631,7 @@ namespace Microsoft.Xna.Framework.Net
                         SendRel(p, payload);
                     }
                     else
-                        Send(p.ep, Msg(K.Unrel, sid, local.Id, w => { w.Write(p.unrelSeq++); w.Write((options & SendDataOptions.InOrder) != 0); w.Write(data); }), true);
+                        Send(p.ep, Msg(DatagramKind.Unrel, sid, local.Id, w => { w.Write(p.unrelSeq++); w.Write((options & SendDataOptions.InOrder) != 0); w.Write(data); }), true);
                 }
             }
         }
@@ -644,7 +644,7 @@ namespace Microsoft.Xna.Framework.Net
                 if (closed)
                     return;
                 closed = true;
-                byte[] bye = Msg(K.Leave, sid, local.Id, null);
+                byte[] bye = Msg(DatagramKind.Leave, sid, local.Id, null);
                 foreach (NetworkGamer p in peers)
                     for (int i = 0; i < 3; i++)
                         Raw(p.ep, bye);
@@ -706,7 +706,7 @@ namespace Microsoft.Xna.Framework.Net
                 if (now - p.lastPing > 200)
                 {
                     p.lastPing = now;
-                    Raw(p.ep, Msg(K.Ping, sid, local.Id, null));
+                    Raw(p.ep, Msg(DatagramKind.Ping, sid, local.Id, null));
                 }
                 if (now - p.lastHeard > TimeoutMs)
                 {
@@ -743,7 +743,7 @@ namespace Microsoft.Xna.Framework.Net
         void SendRel(NetworkGamer p, byte[] payload)
         {
             int seq = p.sendSeq++;
-            byte[] d = Msg(K.Rel, sid, local.Id, w => { w.Write(seq); w.Write(payload); });
+            byte[] d = Msg(DatagramKind.Rel, sid, local.Id, w => { w.Write(seq); w.Write(payload); });
             p.unacked.Add(new KeyValuePair<int, byte[]>(seq, d));
             p.sentAt.Add(clock.ElapsedMilliseconds);
             Send(p.ep, d, true);
@@ -755,7 +755,7 @@ namespace Microsoft.Xna.Framework.Net
                 return;
             if (IsHost)
                 foreach (NetworkGamer o in peers)
-                    SendRel(o, new byte[] { (byte)R.Left, p.Id });
+                    SendRel(o, new byte[] { (byte)ReliableKind.Left, p.Id });
             inbox.Add(() =>
             {
                 p.HasLeftSession = true;
@@ -781,27 +781,27 @@ namespace Microsoft.Xna.Framework.Net
 
         void Handle(BinaryReader r, IPEndPoint ep)
         {
-            K k = (K)r.ReadByte();
+            DatagramKind k = (DatagramKind)r.ReadByte();
             int id = r.ReadInt32();
             byte from = r.ReadByte();
-            if (k == K.Query && IsHost)
+            if (k == DatagramKind.Query && IsHost)
             {
                 int slots = MaxGamers - PrivateGamerSlots - peers.Count - 1;
                 bool joinable = netState != NetworkSessionState.Playing || AllowJoinInProgress;
-                Raw(ep, Msg(K.Info, sid, 0, w => { w.Write(local.Gamertag); w.Write(peers.Count + 1); w.Write(slots); w.Write(joinable); SessionProperties.Write(w); }));
+                Raw(ep, Msg(DatagramKind.Info, sid, 0, w => { w.Write(local.Gamertag); w.Write(peers.Count + 1); w.Write(slots); w.Write(joinable); SessionProperties.Write(w); }));
                 return;
             }
             if (id != sid || ending)
                 return;
             NetworkGamer p = peers.Find(g => g.Id == from && g.ep.Equals(ep));
-            if (k == K.JoinReq && IsHost)
+            if (k == DatagramKind.JoinReq && IsHost)
                 Accept(p, r.ReadString(), ep);
             if (p == null)
                 return;
             p.lastHeard = clock.ElapsedMilliseconds;
             switch (k)
             {
-                case K.Ack:
+                case DatagramKind.Ack:
                     int acked = r.ReadInt32();
                     int i = p.unacked.FindIndex(u => u.Key == acked);
                     if (i >= 0)
@@ -810,22 +810,22 @@ namespace Microsoft.Xna.Framework.Net
                         p.sentAt.RemoveAt(i);
                     }
                     break;
-                case K.Leave:
+                case DatagramKind.Leave:
                     if (p.IsHost)
                         End(NetworkSessionEndReason.HostEndedSession);
                     else
                         Drop(p);
                     break;
-                case K.Unrel:
+                case DatagramKind.Unrel:
                     int useq = r.ReadInt32();
                     if (r.ReadBoolean() && useq <= p.lastUnrel)
                         break;
                     p.lastUnrel = Math.Max(p.lastUnrel, useq);
                     Deliver(p, Rest(r));
                     break;
-                case K.Rel:
+                case DatagramKind.Rel:
                     int seq = r.ReadInt32();
-                    Send(ep, Msg(K.Ack, sid, local.Id, w => w.Write(seq)), true);
+                    Send(ep, Msg(DatagramKind.Ack, sid, local.Id, w => w.Write(seq)), true);
                     if (seq >= p.recvSeq)
                         p.early[seq] = Rest(r);
                     byte[] m;
@@ -847,7 +847,7 @@ namespace Microsoft.Xna.Framework.Net
                     MaxGamers - PrivateGamerSlots - peers.Count - 1 <= 0 ? "The session is full." : null;
                 if (p == null && refuse != null)
                 {
-                    Raw(ep, Msg(K.JoinDeny, sid, 0, w => w.Write(refuse)));
+                    Raw(ep, Msg(DatagramKind.JoinDeny, sid, 0, w => w.Write(refuse)));
                     return;
                 }
                 if (p == null)
@@ -856,14 +856,14 @@ namespace Microsoft.Xna.Framework.Net
                     g.ep = ep;
                     g.lastHeard = clock.ElapsedMilliseconds;
                     foreach (NetworkGamer o in peers)
-                        SendRel(o, Bytes(w => { w.Write((byte)R.Joined); w.Write(g.Id); w.Write(g.Gamertag); w.Write(ep.Port); }));
+                        SendRel(o, Bytes(w => { w.Write((byte)ReliableKind.Joined); w.Write(g.Id); w.Write(g.Gamertag); w.Write(ep.Port); }));
                     peers.Add(g);
                     inbox.Add(() => Joined(g));
                     p = g;
                 }
             }
             List<NetworkGamer> others = peers.FindAll(g => g != p);
-            Raw(ep, Msg(K.JoinAccept, sid, 0, w =>
+            Raw(ep, Msg(DatagramKind.JoinAccept, sid, 0, w =>
             {
                 w.Write(p.Id);
                 w.Write((byte)netState);
@@ -896,29 +896,29 @@ namespace Microsoft.Xna.Framework.Net
             inbox.Add(() => local.received.Enqueue(new KeyValuePair<NetworkGamer, byte[]>(p, data)));
         }
 
-        // A reliable message, in order: [R kind][body]
+        // A reliable message, in order: [ReliableKind][body]
         void Apply(NetworkGamer p, byte[] m)
         {
             BinaryReader r = new BinaryReader(new MemoryStream(m));
-            switch ((R)r.ReadByte())
+            switch ((ReliableKind)r.ReadByte())
             {
-                case R.Data:
+                case ReliableKind.Data:
                     Deliver(p, Rest(r));
                     break;
-                case R.Joined:
+                case ReliableKind.Joined:
                     NetworkGamer g = new NetworkGamer(r.ReadByte(), r.ReadString());
                     g.ep = new IPEndPoint(p.ep.Address, r.ReadInt32());
                     g.lastHeard = clock.ElapsedMilliseconds;
                     peers.Add(g);
                     inbox.Add(() => Joined(g));
                     break;
-                case R.Left:
+                case ReliableKind.Left:
                     byte gone = r.ReadByte();
                     NetworkGamer x = peers.Find(o => o.Id == gone);
                     if (x != null)
                         Drop(x);
                     break;
-                case R.State:
+                case ReliableKind.State:
                     NetworkSessionState state = netState = (NetworkSessionState)r.ReadByte();
                     bool gameEnded = r.ReadBoolean();
                     inbox.Add(() => ApplyState(state, gameEnded));
