@@ -232,7 +232,7 @@ namespace AvatarFighter
                     count++;
                 }
                 index += count;
-                Game1.Log(String.Format("{0}", s));
+                Game1.Log(s);
             }
             Game1.Log("};");
         }

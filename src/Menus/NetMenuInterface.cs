@@ -91,7 +91,7 @@ namespace Menus
                 }
                 catch (Exception e)
                 {
-                    AvatarFighter.Game1.Log(string.Format("{0}", e.Message));
+                    AvatarFighter.Game1.Log(e.Message);
                 }
 
                 async_ = null;
@@ -109,7 +109,7 @@ namespace Menus
                 }
                 catch (Exception e)
                 {
-                   AvatarFighter.Game1.Log(string.Format("{0}", e.Message));
+                   AvatarFighter.Game1.Log(e.Message);
                 }
                 session_ = null;
             }
